@@ -1,0 +1,42 @@
+using System;
+
+namespace Almevex.Util {
+	/// <summary>
+	/// Helper class that provides various time operations
+	/// </summary>
+	/// <version>Adapter Framework 5.2.2</version>
+	internal class TimeHelper
+	{
+
+    /** Make the constructor private. */
+		private TimeHelper()
+		{
+		}
+
+    /** The single instance. */
+    private static TimeHelper instance = new TimeHelper();
+    
+		/**
+		 * Get the current time since Epoc in milliseconds.
+		 * 
+		 * @return the current time since Epoc in milliseconds.
+     * @version Adapter Framework 5.2.2
+		 */
+		public long CurrentTimeMillis
+		{
+			get
+			{
+        return ( DateTime.UtcNow.Ticks - 62135596800000L * 10000L)/10000L;
+			}
+		}
+    
+    /**
+     * Get the {@link TimeHelper} instance.
+     */
+		public static TimeHelper GetInstance()
+		{
+      return instance;
+		}
+    
+	}
+}
