@@ -8,7 +8,7 @@ namespace Almevex.Engine
 	/// the fully qualified name will exactly match the name, and
 	/// <tt>Package</tt> will be the empty string.</p>
 	/// </summary>
-public class NameInfo {
+public partial class NameInfo {
 	private String mName;
 	private String mPackage;
 	private String mFullyQualifiedName;
