@@ -306,11 +306,9 @@ namespace Almevex
 
 		internal static bool EngineManagement_IsConnected(HandleRef self)
 		{
-			return Call(() =>
-			{
-				NativeConnection c = Get<NativeConnection>(self);
-				return !c.Closed && !c.Engine.Stopped;
-			});
+			object c;
+			lock (handles) handles.TryGetValue(self.Handle.ToInt64(), out c);
+			return c is NativeConnection && !((NativeConnection)c).Closed && !((NativeConnection)c).Engine.Stopped;
 		}
 
 		#endregion
