@@ -5,7 +5,6 @@ namespace Almevex.Services.Event.Internal {
         
         using Almevex.Engine.Client;
         using Almevex.Event;
-        using Almevex.Event.Impl;
         using Almevex.Event.Parser;
         using Almevex.Util;
         using System.Text;
@@ -395,7 +394,7 @@ namespace Almevex.Services.Event.Internal {
                 _configEnforceResponseSequencing = true;
                 _configDefaultRequestResponseTimeout = 3000;
                 _eventsReady = new AutoResetEvent(false);
-                _configInboundEventQueueSoftReferencePrefixes = EventServiceChannelConstants.DefaultInboundEventQueueSoftReferencePrefixes;
+                _configInboundEventQueueSoftReferencePrefixes = (List<string>)EventServiceChannelConstants.DefaultInboundEventQueueSoftReferencePrefixes;
                 _configMessageIdFieldName = "messageId";
                 _consumerName = service + ".channel" + _instanceId; // unique name for the consumer
 
@@ -524,7 +523,7 @@ namespace Almevex.Services.Event.Internal {
                 }
                 if (LOGGER.InfoEnabled())
                 {
-                    LOGGER.Info("EventServiceChannel.readConfig() - configInboundEventQueueSoftReferencePrefixes: " + _configInboundEventQueueSoftReferencePrefixes.ToAlmevexString());
+                    LOGGER.Info("EventServiceChannel.readConfig() - configInboundEventQueueSoftReferencePrefixes: " + CollectionHelper.ToAlmevexString(_configInboundEventQueueSoftReferencePrefixes));
                 }
 
                 // read RequestResponse timeout overwrite from system properties

@@ -388,7 +388,7 @@ namespace Almevex.Services.Event.Internal
 			{
 				Dictionary<string,bool>  token = new Dictionary<string,bool>();
 				foreach (string tokenItem in arrayOfTokens)
-					token[tokenItem] = false;
+					if (tokenItem.Length > 0) token[tokenItem] = false;
 				
 				List<String> sortedTokens = new List<String>(token.Count);
 				foreach (String tokenString in token.Keys)
