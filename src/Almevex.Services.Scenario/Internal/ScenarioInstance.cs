@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Almevex.Core.Monitoref;
 using Almevex.Services.Scenario.Internal;
 
 using Almevex.Util;

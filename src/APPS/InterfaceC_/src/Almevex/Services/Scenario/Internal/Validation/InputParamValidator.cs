@@ -93,6 +93,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
             {
                 var aParamValue = inputParamValues[aParamName2];
                 object aValidValue;
+                string aFailureMessage;
 
                 if (!validParamNames.Contains(aParamName2))
                 {
@@ -103,9 +104,10 @@ namespace Almevex.Services.Scenario.Internal.Validation
                     if (stopAtFirstError)
                         throw validationExceptionToThrow;
                 }
-                else if (null != (aParamFailureMessage = validateSingleParameterValue(aParamName2, aParamValue, edit, out aValidValue)))
+                else if (null != (aFailureMessage = validateSingleParameterValue(aParamName2, aParamValue, edit, out aValidValue)))
                 {
                     aParamName = aParamName2;
+                    aParamFailureMessage = aFailureMessage;
                     validationExceptionToThrow.AddValidationFailureMessage(aParamName2, aParamFailureMessage);
                     if (stopAtFirstError)
                         throw validationExceptionToThrow;
@@ -445,7 +447,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
             }
             if (!valueFound)
             {
-                ret = ScenarioValidationResources.enumeration_value;
+                ret = string.Format(ScenarioValidationResources.enumeration_value, aValue);
             }
 
             return ret;
