@@ -76,9 +76,11 @@ namespace AlmevexTests
         [Fact]
         public void ConnectsTracksTheConnectionAndDisconnects()
         {
-            List<object> connected = new List<object>();
+            List<object> connected = new List<object>(), allConsumers = new List<object>();
             Client.AddPropertyChangeListenerSync("connected", (sender, e) => { lock (connected) connected.Add(e.NewValue); });
+            Client.AddPropertyChangeListener("allConsumersConnected", (sender, e) => { lock (allConsumers) allConsumers.Add(e.NewValue); });
             Client.SetReconnectPeriod(0);
+            Client.AddConsumer("c", new[] { "c" });
             Assert.True(Client.IsConnected);
 
             Client.Disconnect();
@@ -88,6 +90,9 @@ namespace AlmevexTests
             Client.ConnectNow();
             Assert.True(Client.IsConnected);
             Assert.Equal(new object[] { false, true }, connected);
+            Client.FlushListeners();
+            lock (allConsumers) Assert.Equal(new object[] { false, true }, allConsumers);
+            Assert.True(Client.GetConsumer("c").ConsumerConnected);
         }
 
         [Fact]

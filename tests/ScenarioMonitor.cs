@@ -117,6 +117,11 @@ namespace AlmevexTests
             Send(sid + ".Data", P + "StateChange(" + Q(sid) + "," + id + "," + Q(state) + ")");
         }
 
+        public void Die(string sid, long id)
+        {
+            Send(sid + ".Data", P + "InstanceDied(" + Q(sid) + "," + id + ")");
+        }
+
         public void Dispose()
         {
             client.Dispose();

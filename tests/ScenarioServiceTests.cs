@@ -82,11 +82,12 @@ namespace AlmevexTests
             Assert.True(Wait.Until(() => Equals(42L, instance.GetValue("count"))));
             monitor.ChangeState("scenario_a", instance.Id, "ENDED");
             Assert.True(Wait.Until(() => instance.State == InstanceState.Ended));
+            monitor.Die("scenario_a", instance.Id);
 
             Assert.True(instance.Delete());
             Assert.Empty(alpha.GetInstances());
             Assert.True(Wait.Until(() => { lock (changes) return changes.Contains("InstanceRemoved"); }));
-            lock (changes) Assert.Equal(new[] { "InstanceAdded", "InstanceEdited", "InstanceEdited", "InstanceUpdated", "InstanceStateChanged", "InstanceRemoved" }, changes);
+            lock (changes) Assert.Equal(new[] { "InstanceAdded", "InstanceEdited", "InstanceEdited", "InstanceUpdated", "InstanceStateChanged", "InstanceDied", "InstanceRemoved" }, changes);
         }
 
         [Fact]
