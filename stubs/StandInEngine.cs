@@ -10,6 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Almevex.Event;
+using Almevex.Util;
 
 namespace Almevex
 {
@@ -205,8 +206,7 @@ namespace Almevex
 		private readonly List<Named> javaApplications = new List<Named>();
 		private readonly List<Subscription> subscriptions = new List<Subscription>();
 		private readonly List<KeyValuePair<RunningEngine, string[]>> attachedEngines = new List<KeyValuePair<RunningEngine, string[]>>();
-		private readonly Queue<Action> deliveries = new Queue<Action>();
-		private readonly Thread deliveryThread;
+		private readonly ExecutorThread delivery;
 		private NativeEngineConnection[] receiverConnections = new NativeEngineConnection[0];
 		private long numReceived, numDelivered;
 
@@ -214,10 +214,7 @@ namespace Almevex
 		{
 			Port = port;
 			PhysicalId = (ulong)new Random().Next(1, int.MaxValue) << 16 | (uint)port;
-			deliveryThread = new Thread(Deliver);
-			deliveryThread.Name = "StandInEngine:" + port + ".DeliveryThread";
-			deliveryThread.IsBackground = true;
-			deliveryThread.Start();
+			delivery = new ExecutorThread("StandInEngine:" + port + ".DeliveryThread").StartThread();
 		}
 
 		#region Names
@@ -373,35 +370,18 @@ namespace Almevex
 
 		private void Enqueue(Action action)
 		{
-			lock (deliveries)
-			{
-				deliveries.Enqueue(action);
-				Monitor.PulseAll(deliveries);
-			}
+			delivery.QueueUserWorkItem<Action>(Run, action);
 		}
 
-		private void Deliver()
+		private static void Run(Action action)
 		{
-			while (true)
+			try
 			{
-				Action next;
-				lock (deliveries)
-				{
-					while (deliveries.Count == 0)
-					{
-						if (Stopped) return;
-						Monitor.Wait(deliveries);
-					}
-					next = deliveries.Dequeue();
-				}
-				try
-				{
-					next();
-				}
-				catch (Exception)
-				{
-					// a consumer's failure does not stop the engine
-				}
+				action();
+			}
+			catch (Exception)
+			{
+				// a consumer's failure does not stop the engine
 			}
 		}
 
@@ -419,8 +399,8 @@ namespace Almevex
 				Subscription subscription = s;
 				if (subscription.Consumer.Disconnectable) Enqueue(() => NativeMethods.TellDisconnected(subscription.Consumer, "The engine on port " + Port + " has stopped"));
 			}
-			Enqueue(() => { });
-			if (Thread.CurrentThread != deliveryThread) deliveryThread.Join(10000);
+			delivery.Cancel();
+			if (!delivery.IsSameThread(Thread.CurrentThread)) delivery.Join(10000);
 		}
 
 		#endregion
