@@ -77,6 +77,7 @@ namespace AlmevexTests
         public void ConnectsTracksTheConnectionAndDisconnects()
         {
             List<object> connected = new List<object>(), allConsumers = new List<object>();
+            Client.FlushListeners(); // the connection's own notification is delivered before the listener joins
             Client.AddPropertyChangeListenerSync("connected", (sender, e) => { lock (connected) connected.Add(e.NewValue); });
             Client.AddPropertyChangeListener("allConsumersConnected", (sender, e) => { lock (allConsumers) allConsumers.Add(e.NewValue); });
             Client.SetReconnectPeriod(0);
