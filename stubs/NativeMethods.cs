@@ -236,10 +236,6 @@ namespace Almevex
 
 		#region Process, logging and connections
 
-		private static string logFile;
-		private static int logLevel;
-		private static string engineParams;
-
 		internal static void privateEngineInit__SWIG_0(string processName) { }
 		internal static void privateEngineInit__SWIG_1() { }
 		internal static void privateEngineInitMsg__SWIG_0(string processName, bool initMessaging) { }
@@ -257,16 +253,16 @@ namespace Almevex
 			}
 		}
 
-		internal static void SetLogLevel(int level) { logLevel = level; }
-		internal static void SetLogFile__SWIG_0(string filename, bool truncate, bool utf8) { logFile = filename; }
-		internal static void SetLogFile__SWIG_1(string filename, bool truncate) { logFile = filename; }
+		internal static void SetLogLevel(int level) { }
+		internal static void SetLogFile__SWIG_0(string filename, bool truncate, bool utf8) { }
+		internal static void SetLogFile__SWIG_1(string filename, bool truncate) { }
 		internal static int GetLogFD() { return -1; }
 		internal static void SetLogMutex(HandleRef mutex) { }
 		internal static void ReOpenLog() { }
 		internal static string ConvertToUTF8(string s) { return s; }
 		internal static string ConvertFromUTF8(string s) { return s; }
 		internal static void Char8free(string s) { }
-		internal static void SetEngineParams(string parameters) { engineParams = parameters; }
+		internal static void SetEngineParams(string parameters) { }
 
 		private const int ModeDefault = 0, ModeReceiveOnly = 1, ModeMonitorOnly = 2;
 
