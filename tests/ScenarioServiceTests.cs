@@ -14,6 +14,7 @@ namespace AlmevexTests
         private static int nextPort = 18000;
         private const string Limit = "<validation type=\"integer\" minvalue=\"1\" maxvalue=\"10\" mutability=\"immutable\"/>";
         private const string Label = "<validation type=\"string\" minlength=\"2\" maxlength=\"5\" stringcase=\"upper\"/>";
+        private const string Price = "<validation type=\"float\" minvalue=\"0.5\" maxvalue=\"500\"/>";
         private const string Colour = "<validation type=\"enumeration\"><enumeration><enumvalue label=\"red\"/><enumvalue label=\"blue\"/></enumeration></validation>";
 
         private readonly int port = Interlocked.Increment(ref nextPort);
@@ -25,7 +26,7 @@ namespace AlmevexTests
         {
             StandInEngine.Start(port);
             monitor = new ScenarioMonitor(port,
-                ScenarioMonitor.Scenario("scenario_a", "Alpha", new[] { "limit", "integer", Limit, "5" }, new[] { "label", "string", Label, "AB" }, new[] { "colour", "enumeration", Colour, "red" }),
+                ScenarioMonitor.Scenario("scenario_a", "Alpha", new[] { "limit", "integer", Limit, "5" }, new[] { "label", "string", Label, "AB" }, new[] { "colour", "enumeration", Colour, "red" }, new[] { "price", "float", Price, "1.0" }),
                 ScenarioMonitor.Scenario("scenario_b", "Beta"),
                 ScenarioMonitor.Scenario("scenario_hidden", "Hidden"));
             Dictionary<string, object> config = new Dictionary<string, object> { { "scenarioExclusionFilter", new List<string> { "scenario_hidden" } } };
@@ -49,8 +50,8 @@ namespace AlmevexTests
             IScenarioDefinition alpha = service.GetScenarioByName("Alpha");
             Assert.Same(alpha, service.GetScenarioById("scenario_a"));
             Assert.Null(service.GetScenarioById("scenario_hidden"));
-            Assert.Equal(new[] { "limit", "label", "colour" }, alpha.InputParameterNames);
-            Assert.Equal(new[] { ParameterType.Integer, ParameterType.String, ParameterType.Enumeration }, alpha.InputParameterTypes);
+            Assert.Equal(new[] { "limit", "label", "colour", "price" }, alpha.InputParameterNames);
+            Assert.Equal(new[] { ParameterType.Integer, ParameterType.String, ParameterType.Enumeration, ParameterType.Float }, alpha.InputParameterTypes);
             Assert.Equal(5L, alpha.InputParameterDefaults[0]);
             Assert.Equal(ScenarioType.DataView, alpha.Type);
             lock (serviceChanges) Assert.Equal(2, serviceChanges.Count(c => c == ScenarioServiceConstants.PropertyScenarioAdded));
@@ -116,6 +117,11 @@ namespace AlmevexTests
             Assert.Equal("Invalid value - length must be between 2 and 5 characters", Refused(new Dictionary<string, object> { { "label", "toolong" } }).ValidationFailureMessages["label"]);
             Assert.Equal("Invalid value - not a valid choice 'green'", Refused(new Dictionary<string, object> { { "colour", "green" } }).ValidationFailureMessages["colour"]);
             Assert.Equal("Scenario has not got a parameter of this name.", Refused(new Dictionary<string, object> { { "size", 1L } }).ValidationFailureMessages["size"]);
+            Assert.Equal("Invalid type - Only doubles or ints are allowed", Refused(new Dictionary<string, object> { { "price", "7" } }).ValidationFailureMessages["price"]);
+            IScenarioInstance instance = service.GetScenarioById("scenario_a").CreateInstance("dave", new Dictionary<string, object> { { "price", 7L } });
+            Assert.Equal(7.0, instance.GetValue("price"));
+            Assert.True(instance.SetValue("price", 6L));
+            Assert.Equal(6.0, instance.GetValue("price"));
         }
 
         [Fact]

@@ -175,6 +175,8 @@ namespace Almevex.Services.Scenario.Internal.Validation
             else if (ValidationConstants.FLOAT.Equals(type))
             {
                 ret = validateFloat(paramName, paramValue, model);
+                if (ret == null && !(paramValue is double || paramValue is float))
+                    newValue = System.Convert.ToDouble(paramValue);
             }
             else if (ValidationConstants.ENUMERATION.Equals(type))
             {
