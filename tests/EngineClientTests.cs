@@ -178,6 +178,9 @@ namespace AlmevexTests
             Assert.Equal(2, info.JavaApplications.Length);
             Assert.Equal(new[] { "FromCdp", "NamedCdp" }, info.Monitors.Select(m => m.Name));
             Assert.Equal("p.FromCdpFile", info.EventTypes.Single().FullyQualifiedName);
+
+            // a file whose reads fail with an IOException ends the read instead of retrying it forever
+            Assert.True(System.Threading.Tasks.Task.Run(() => Client.InjectCDPsFromFile(new[] { "/proc/self/mem" })).Wait(10000));
         }
 
         [Fact]

@@ -1630,7 +1630,7 @@ namespace Almevex.Engine.Client.Internal {
 					numRead = bufferedInputStream.Read(tmp, 0, tmp.Length);
 				}catch(IOException e) {
 					LOGGER.WarnWithDebugStackTrace("EngineClient.InjectCDPFromBufferedInputStream() - IOException while reading from buffer:", e);
-					numRead = -1;
+					numRead = 0;
 				}
 				if(numRead > 0) {
 					sb.Write(tmp, 0, numRead);
