@@ -136,7 +136,7 @@ namespace Almevex.Util
 			{
 				lock(this)
 				{
-					return this._underlying.Keys;
+					return new List<TKey>(this._underlying.Keys);
 				}
 			}
 		}
@@ -160,7 +160,7 @@ namespace Almevex.Util
 		}
 
 		/// <summary>
-		/// This property is synchronized and returns the Values collection of the
+		/// This property is synchronized and returns a copy of the Values collection of the
 		/// underlying dictionary.
 		/// </summary>
 		public ICollection<TValue> Values
@@ -169,7 +169,7 @@ namespace Almevex.Util
 			{
 				lock(this)
 				{
-					return this._underlying.Values;
+					return new List<TValue>(this._underlying.Values);
 				}
 			}
 		}
@@ -248,7 +248,7 @@ namespace Almevex.Util
 		{
 			lock(this)
 			{
-        return this._underlying.GetEnumerator();
+        return new List<KeyValuePair<TKey, TValue>>(this._underlying).GetEnumerator();
 			}
     }
     
@@ -256,7 +256,7 @@ namespace Almevex.Util
     {
 			lock(this)
 			{
-        return ((IEnumerable)this._underlying).GetEnumerator();
+        return new List<KeyValuePair<TKey, TValue>>(this._underlying).GetEnumerator();
 			}
     }
   
@@ -281,7 +281,7 @@ namespace Almevex.Util
     {
 			lock(this)
 			{
-				return ((IDictionary)this._underlying).GetEnumerator();
+				return ((IDictionary)new Dictionary<TKey,TValue>(this._underlying, ((Dictionary<TKey,TValue>)this._underlying).Comparer)).GetEnumerator();
 			}
     }
     
@@ -300,7 +300,10 @@ namespace Almevex.Util
     {
       get
 			{
-				return ((IDictionary)this._underlying).Keys;
+				lock(this)
+				{
+					return new ArrayList(((IDictionary)this._underlying).Keys);
+				}
 			}
     }
       
@@ -319,7 +322,7 @@ namespace Almevex.Util
 			{
 				lock(this)
 				{
-					return ((IDictionary)this._underlying).Values;
+					return new ArrayList(((IDictionary)this._underlying).Values);
 				}
 			}
     }
