@@ -256,7 +256,7 @@ namespace Almevex.Util
     {
 			lock(this)
 			{
-        return new List<KeyValuePair<TKey, TValue>>(this._underlying).GetEnumerator();
+        return GetEnumerator();
 			}
     }
   
