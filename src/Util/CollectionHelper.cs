@@ -89,8 +89,7 @@ internal class CollectionHelper
 	/// <returns><code>true</code> only if the object is a dictionary, <code>false</code> otherwise.</returns>
 	public static bool IsIDictionary(object obj)
 	{
-		System.Type anInterface = obj.GetType().GetInterface("System.Collections.IDictionary");
-		return (anInterface != null);
+		return obj.GetType().GetInterface("System.Collections.IDictionary") != null;
 	}
 
 	/// <summary>
@@ -100,8 +99,7 @@ internal class CollectionHelper
 	/// <returns><code>true</code> only if the object is a list, <code>false</code> otherwise.</returns>
 	public static bool IsIList(object obj)
 	{
-		System.Type anInterface = obj.GetType().GetInterface("System.Collections.IList");
-		return (anInterface != null);
+		return obj.GetType().GetInterface("System.Collections.IList") != null;
 	}
 }
 }

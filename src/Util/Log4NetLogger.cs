@@ -7,7 +7,6 @@ using log4net.Core;
 using log4net.Layout;
 using log4net.Repository;
 using log4net.Repository.Hierarchy;
-using Almevex.Util;
 
 // Logger implementation that works with Almevex's regular log properties controlled 
 // by ALMEVEX_LOG_X and the log4net.dll provided by Apache.
@@ -61,7 +60,7 @@ namespace Almevex.Util
             hier.LevelMap.Add(FORCE_LEVEL);
             ILog log4netInternalLogger = new LogImpl(hier.Root);
 
-            string fileFromLog4netConfig = null;
+            string logFileName = null;
             log4net.Repository.Hierarchy.Logger root = hier.Root;
 
             // Configure from file
@@ -100,32 +99,32 @@ namespace Almevex.Util
                 // If the logfile property was defined, we'll try to create a FileAppender, otherwise default to console
                 try
                 {
-                    fileFromLog4netConfig = Environment.GetEnvironmentVariable("ALMEVEX_LOG_FILE");
+                    logFileName = Environment.GetEnvironmentVariable(Logger.LogFileNamePropertyName);
 
-                    if (null != fileFromLog4netConfig)
+                    if (null != logFileName)
                     {
-                        fileFromLog4netConfig = fileFromLog4netConfig.Trim();
-                        if (fileFromLog4netConfig.Length > 0 && !fileFromLog4netConfig.Equals("stdout") && !fileFromLog4netConfig.Equals("stderr"))
+                        logFileName = logFileName.Trim();
+                        if (logFileName.Length > 0 && !logFileName.Equals("stdout") && !logFileName.Equals("stderr"))
                         {
                             try
                             {
                                 FileAppender fileAppender = new FileAppender();
                                 fileAppender.Layout = pattern;
-                                fileAppender.File = fileFromLog4netConfig;
+                                fileAppender.File = logFileName;
                                 fileAppender.AppendToFile = true;
                                 fileAppender.Encoding = System.Text.Encoding.UTF8;
                                 fileAppender.ActivateOptions();
                                 app = fileAppender;
                                 BasicConfigurator.Configure(hier, app);
                                 if (!Logger.suppressLoggerInitializationMessages)
-                                    log4netInternalLogger.Info("Log4NetLogger.InitLoggingSystem() - Created a FileAppender for filename: \"" + fileFromLog4netConfig + "\".");
+                                    log4netInternalLogger.Info("Log4NetLogger.InitLoggingSystem() - Created a FileAppender for filename: \"" + logFileName + "\".");
                             }
                             catch (Exception)
                             {
                                 app = new ConsoleAppender();
                                 ((ConsoleAppender)app).Layout = pattern;
                                 BasicConfigurator.Configure(hier, app);
-                                log4netInternalLogger.Warn("Log4NetLogger.InitLoggingSystem() - Failed to create a FileAppender for filename: \"" + fileFromLog4netConfig + "\".");
+                                log4netInternalLogger.Warn("Log4NetLogger.InitLoggingSystem() - Failed to create a FileAppender for filename: \"" + logFileName + "\".");
                             }
                         }
                     }

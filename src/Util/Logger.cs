@@ -3,7 +3,6 @@ using System.IO;
 using System.Globalization;
 using System.Reflection;
 using Almevex.Engine;
-using Almevex.Util;
 
 namespace Almevex.Util
 {
@@ -94,7 +93,7 @@ namespace Almevex.Util
 		/// <summary>
 		/// An comment containing information about the Almevex version running the current code.
 		/// </summary>
-		public static readonly string VersionComment = "Almevex Platform Version: rel/10.15.4.x@0d0aa22f7b1";
+		public static readonly string VersionComment = "Almevex Platform Version: " + Versions.BuildNumber;
 		internal static readonly DateTime LOG_START_TIME = System.DateTime.Now;
 
 		private static readonly string SIMPLE_LOG_IMPL = "SIMPLE";
@@ -143,9 +142,8 @@ namespace Almevex.Util
                 }
 				Api.SetLogLevel(baselevel);
 			}
-			catch (Exception loggingex)
+			catch (Exception)
 			{
-				String msg = loggingex.ToString();
 			}
 		    if (!suppressLoggerInitializationMessages)
 		    {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Configuration;
 using System;
-using Almevex.Util;
 
 namespace Almevex.Util
 {
@@ -26,11 +25,11 @@ namespace Almevex.Util
 
 
         public string LoggerType() {
-            string str = Environment.GetEnvironmentVariable("ALMEVEX_LOG_IMPL");
+            string str = Environment.GetEnvironmentVariable(Logger.LogImplementationPropertyName);
             if (str != null)
                 return str;
-            if (appConfig != null && appConfig.Contains("loggerImpl"))
-                return (string)appConfig["loggerImpl"];
+            if (appConfig != null && appConfig.Contains(Logger.LogImplementationConfigName))
+                return (string)appConfig[Logger.LogImplementationConfigName];
             return Logger.DEFAULT_LOG_IMPL;
         }
 
@@ -39,11 +38,11 @@ namespace Almevex.Util
 
         private String BaseLogLevelString()
 		{
-			String str = Environment.GetEnvironmentVariable("ALMEVEX_BASE_LOG_LEVEL");
+			String str = Environment.GetEnvironmentVariable(Logger.BaseLogLevelPropertyName);
 			if (str != null)
 				return str.ToUpperInvariant();
-			if (appConfig != null && appConfig.Contains("baseLogLevel"))
-				return ((string)appConfig["baseLogLevel"]).ToUpperInvariant();
+			if (appConfig != null && appConfig.Contains(Logger.BaseLogLevelConfigName))
+				return ((string)appConfig[Logger.BaseLogLevelConfigName]).ToUpperInvariant();
 
 			return null;
 		}
@@ -64,22 +63,22 @@ namespace Almevex.Util
 	    
 		public bool BaseLogTruncate()
 		{
-			string str = Environment.GetEnvironmentVariable("ALMEVEX_BASE_LOG_TRUNCATE");
+			string str = Environment.GetEnvironmentVariable(Logger.BaseLogTruncatePropertyName);
 			if (str != null)
 				return Convert.ToBoolean(str);
-			if (appConfig != null && appConfig.Contains("baseTruncate"))
-				return Convert.ToBoolean(appConfig["baseTruncate"]);
+			if (appConfig != null && appConfig.Contains(Logger.BaseLogTruncateConfigName))
+				return Convert.ToBoolean(appConfig[Logger.BaseLogTruncateConfigName]);
 			return false;
 		}
 
 	    
 		public string BaseLogFile()
 		{
-			string str = Environment.GetEnvironmentVariable("ALMEVEX_BASE_LOG_FILE");
+			string str = Environment.GetEnvironmentVariable(Logger.BaseLogFilePropertyName);
 			if (str != null)
 				return str;
-			if (appConfig != null && appConfig.Contains("baseLogFile"))
-				return (string)appConfig["baseLogFile"];
+			if (appConfig != null && appConfig.Contains(Logger.BaseLogFileConfigName))
+				return (string)appConfig[Logger.BaseLogFileConfigName];
 			return null;
 		}
 
@@ -87,11 +86,11 @@ namespace Almevex.Util
 
 		public bool LogTruncate()
 		{
-			string str = Environment.GetEnvironmentVariable("ALMEVEX_LOG_TRUNCATE");
+			string str = Environment.GetEnvironmentVariable(Logger.LogTruncatePropertyName);
 			if (str != null)
 				return Convert.ToBoolean(str);
-			if (appConfig != null && appConfig.Contains("truncate"))
-				return Convert.ToBoolean(appConfig["truncate"]);
+			if (appConfig != null && appConfig.Contains(Logger.LogTruncateConfigName))
+				return Convert.ToBoolean(appConfig[Logger.LogTruncateConfigName]);
 			return false;
 		}
         
@@ -99,21 +98,21 @@ namespace Almevex.Util
 
 		public string LogFile()
 		{
-			string str = Environment.GetEnvironmentVariable("ALMEVEX_LOG_FILE");
+			string str = Environment.GetEnvironmentVariable(Logger.LogFileNamePropertyName);
 			if (str != null)
 				return str;
-			if (appConfig != null && appConfig.Contains("logFile"))
-				return (string)appConfig["logFile"];
+			if (appConfig != null && appConfig.Contains(Logger.LogFileNameConfigName))
+				return (string)appConfig[Logger.LogFileNameConfigName];
 			return null;
 		}
         
 
         private String LogLevelString() {
-            String str = Environment.GetEnvironmentVariable("ALMEVEX_LOG_LEVEL");
+            String str = Environment.GetEnvironmentVariable(Logger.LogLevelPropertyName);
             if (str != null)
                 return str;
-            if (appConfig != null && appConfig.Contains("logLevel"))
-                return (string)appConfig["logLevel"];
+            if (appConfig != null && appConfig.Contains(Logger.LogLevelConfigName))
+                return (string)appConfig[Logger.LogLevelConfigName];
             return null;
         }
 

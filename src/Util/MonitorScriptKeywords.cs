@@ -1,5 +1,4 @@
 using System;
-using Almevex.Util;
 
 namespace Almevex.Util
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using Almevex.Util;
 using Almevex.Event;
 
 namespace Almevex.Util
@@ -197,8 +196,8 @@ namespace Almevex.Util
                 }
             }
             
-            string str2 = retVal.ToString();
-            return (MonitorScriptKeywords.IsKeyword(str2)) ? "$" + str2 : str2;
+            string identifier = retVal.ToString();
+            return MonitorScriptKeywords.IsKeyword(identifier) ? "$" + identifier : identifier;
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Almevex.Util;
 
 namespace Almevex.Util
 {
@@ -63,7 +62,7 @@ namespace Almevex.Util
 
             shutdownHookLock = new object();
 
-            System.Threading.Thread.GetDomain().ProcessExit += delegate(object param0, EventArgs param1) {
+            System.Threading.Thread.GetDomain().ProcessExit += delegate(object sender, EventArgs args) {
                 try
                 {
                     try

@@ -176,7 +176,7 @@ namespace Almevex.Util
             try {
                 try {
                     logfilename = System.Environment.GetEnvironmentVariable(Logger.LogFileNamePropertyName);
-                    truncate = Convert.ToBoolean(System.Environment.GetEnvironmentVariable("ALMEVEX_LOG_TRUNCATE"));
+                    truncate = Convert.ToBoolean(System.Environment.GetEnvironmentVariable(Logger.LogTruncatePropertyName));
                 } catch (Exception) {
                 }
 

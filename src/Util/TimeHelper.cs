@@ -26,7 +26,7 @@ namespace Almevex.Util {
 		{
 			get
 			{
-        return ( DateTime.UtcNow.Ticks - 62135596800000L * 10000L)/10000L;
+        return (DateTime.UtcNow.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
 			}
 		}
     
