@@ -35,10 +35,10 @@ namespace Almevex.Engine
         /// <summary>Adds a string to an existing char[][] structure. </summary>
         /// <param name="arr">The char[][] from CreateCharArray</param>
         /// <param name="element">The element to add</param>
-        /// <param name="inde">The index in the char[][] to place it</param>
-        /// <param name="siz">The size of the array (for bounds checking)</param>
-        internal static void AddToCharArray(SWIGTYPE_p_p_char arr, string element, int inde, int siz) {
-          NativeMethods.AddToCharArray(SWIGTYPE_p_p_char.getCPtr(arr), element, inde, siz);
+        /// <param name="index">The index in the char[][] to place it</param>
+        /// <param name="size">The size of the array (for bounds checking)</param>
+        internal static void AddToCharArray(SWIGTYPE_p_p_char arr, string element, int index, int size) {
+          NativeMethods.AddToCharArray(SWIGTYPE_p_p_char.getCPtr(arr), element, index, size);
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
         }
 
@@ -51,24 +51,24 @@ namespace Almevex.Engine
 
         /// <summary>Returns true if the char[][] has no more elements at the given index. </summary>
         /// <param name="arr">The char[][] structure</param>
-        /// <param name="inde">the index you're on</param>
+        /// <param name="index">the index you're on</param>
         /// <returns>Returns true if the char[][] has no more elements.</returns>
         /// <remarks>This should only be used to indicate that a NULL has been reached, not to indicate
         /// that a certain number of elements have been reached</remarks>
-        internal static bool CharArrayDone(SWIGTYPE_p_p_char arr, int inde) {
-          bool ret = NativeMethods.CharArrayDone(SWIGTYPE_p_p_char.getCPtr(arr), inde);
+        internal static bool CharArrayDone(SWIGTYPE_p_p_char arr, int index) {
+          bool ret = NativeMethods.CharArrayDone(SWIGTYPE_p_p_char.getCPtr(arr), index);
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
           return ret;
         }
 
         /// <summary>Gets and element from a char[][].  </summary>
         /// <param name="arr">The char[][] to get the element from</param>
-        /// <param name="inde">The index in the array to get the element from</param>
+        /// <param name="index">The index in the array to get the element from</param>
         /// <returns>Returns the string at an index in the char[][]. </returns>
         /// <remarks>This routine should be used after checking the array bounds i.e. after
         /// CharArrayDone return false.</remarks>
-        internal static string GetFromCharArray(SWIGTYPE_p_p_char arr, int inde) {
-          nint cPtr = NativeMethods.GetFromCharArray(SWIGTYPE_p_p_char.getCPtr(arr), inde);
+        internal static string GetFromCharArray(SWIGTYPE_p_p_char arr, int index) {
+          nint cPtr = NativeMethods.GetFromCharArray(SWIGTYPE_p_p_char.getCPtr(arr), index);
           string ret = "";
           if (cPtr != System.IntPtr.Zero)  {
             ret = System.Runtime.InteropServices.Marshal.PtrToStringUni(cPtr);
@@ -82,9 +82,9 @@ namespace Almevex.Engine
         /// <remarks>Note this routine should only be called when all users have been informed that the
         /// given event supplier is about to disappear. Also note that event consumers must ALWAYS be
         /// allocated on the heap, stack allocation will usually cause a core dump. </remarks>
-        /// <param name="arg0">The consumer to delete, assumed to be heap allocated</param>
-        internal static void DeleteEventConsumer(EventConsumer arg0) {
-          NativeMethods.DeleteEventConsumer(EventConsumer.getCPtr(arg0));
+        /// <param name="consumer">The consumer to delete, assumed to be heap allocated</param>
+        internal static void DeleteEventConsumer(EventConsumer consumer) {
+          NativeMethods.DeleteEventConsumer(EventConsumer.getCPtr(consumer));
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
         }
 
@@ -93,9 +93,9 @@ namespace Almevex.Engine
         /// <remarks>Note this routine should only be called when all users have been informed that the
         /// given event supplier is about to disappear. Also note that event consumers must ALWAYS be
         /// allocated on the heap, stack allocation will usually cause a core dump.</remarks>
-        /// <param name="arg0">The consumer to delete, assumed to be heap allocated. </param>
-        internal static void DeleteDisconnectableEventConsumer(EventConsumer arg0) {
-          NativeMethods.DeleteDisconnectableEventConsumer(EventConsumer.getCPtr(arg0));
+        /// <param name="consumer">The consumer to delete, assumed to be heap allocated. </param>
+        internal static void DeleteDisconnectableEventConsumer(EventConsumer consumer) {
+          NativeMethods.DeleteDisconnectableEventConsumer(EventConsumer.getCPtr(consumer));
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
         }
 
@@ -451,9 +451,9 @@ namespace Almevex.Engine
         /// CreateUCharArray</summary>
         /// <param name="arr">The unsigned char[] to alter</param>
         /// <param name="element">The unsigned char byte value to store in the unsigned char[] array </param>
-        /// <param name="inde">The index in the array where you want to save the value.</param>
-        internal static void AddToUCharArray(SWIGTYPE_p_unsigned_char arr, byte element, int inde) {
-          NativeMethods.AddToUCharArray(SWIGTYPE_p_unsigned_char.getCPtr(arr), element, inde);
+        /// <param name="index">The index in the array where you want to save the value.</param>
+        internal static void AddToUCharArray(SWIGTYPE_p_unsigned_char arr, byte element, int index) {
+          NativeMethods.AddToUCharArray(SWIGTYPE_p_unsigned_char.getCPtr(arr), element, index);
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
         }
 
@@ -654,9 +654,9 @@ namespace Almevex.Engine
         /// <summary> Allows an event to be placed into an event array. </summary>
         /// <param name="arr">An event array.</param>
         /// <param name="element">A single event.</param>
-        /// <param name="inde">The index to put it at in the event array.</param>
-        internal static void AddEventToArray(SWIGTYPE_p_p_com__almevex__event__Event arr, SWIGTYPE_p_com__almevex__event__Event element, int inde) {
-          NativeMethods.AddEventToArray(SWIGTYPE_p_p_com__almevex__event__Event.getCPtr(arr), SWIGTYPE_p_com__almevex__event__Event.getCPtr(element), inde);
+        /// <param name="index">The index to put it at in the event array.</param>
+        internal static void AddEventToArray(SWIGTYPE_p_p_com__almevex__event__Event arr, SWIGTYPE_p_com__almevex__event__Event element, int index) {
+          NativeMethods.AddEventToArray(SWIGTYPE_p_p_com__almevex__event__Event.getCPtr(arr), SWIGTYPE_p_com__almevex__event__Event.getCPtr(element), index);
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
         }
 
@@ -1087,11 +1087,11 @@ namespace Almevex.Engine
           if (cPtr != System.IntPtr.Zero)  {
             List<string> arr = new List<string>();
             SWIGTYPE_p_p_char charArr = new SWIGTYPE_p_p_char(cPtr, false);
-            int index2 = 0;
-            while(!CharArrayDone(charArr, index2))
+            int channelIndex = 0;
+            while(!CharArrayDone(charArr, channelIndex))
             {
-              arr.Add(GetFromCharArray(charArr, index2));
-              index2++;
+              arr.Add(GetFromCharArray(charArr, channelIndex));
+              channelIndex++;
             }
             ret = arr.ToArray();
           }
@@ -1215,11 +1215,11 @@ namespace Almevex.Engine
           if (cPtr != System.IntPtr.Zero)  {
             List<string> arr = new List<string>();
             SWIGTYPE_p_p_char charArr = new SWIGTYPE_p_p_char(cPtr, false);
-            int index2 = 0;
-            while(!CharArrayDone(charArr, index2))
+            int channelIndex = 0;
+            while(!CharArrayDone(charArr, channelIndex))
             {
-              arr.Add(GetFromCharArray(charArr, index2));
-              index2++;
+              arr.Add(GetFromCharArray(charArr, channelIndex));
+              channelIndex++;
             }
             ret = arr.ToArray();
           }
@@ -1303,11 +1303,11 @@ namespace Almevex.Engine
           if (cPtr != System.IntPtr.Zero)  {
             List<string> arr = new List<string>();
             SWIGTYPE_p_p_char charArr = new SWIGTYPE_p_p_char(cPtr, false);
-            int index2 = 0;
-            while(!CharArrayDone(charArr, index2))
+            int channelIndex = 0;
+            while(!CharArrayDone(charArr, channelIndex))
             {
-              arr.Add(GetFromCharArray(charArr, index2));
-              index2++;
+              arr.Add(GetFromCharArray(charArr, channelIndex));
+              channelIndex++;
             }
             ret = arr.ToArray();
           }
@@ -1706,9 +1706,9 @@ namespace Almevex.Engine
 
 
         /// <summary>This routine is used to delete structures allocated when you call ConvertWithoutRedStone</summary>
-        /// <param name="arg0">the converted string returned from ConvertToUTF8NoStone</param>
-        private static void Char8free(string arg0) {
-          NativeMethods.Char8free(arg0);
+        /// <param name="str">the converted string returned from ConvertToUTF8NoStone</param>
+        private static void Char8free(string str) {
+          NativeMethods.Char8free(str);
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
         }
 
@@ -1919,27 +1919,27 @@ namespace Almevex.Engine
         /// <param name="warnings">Array of warnings</param>
         internal static void DeleteWarnings(string[] warnings)
         {
-            SWIGTYPE_p_p_char arrChannels = CreateCharArray(warnings.Length);
+            SWIGTYPE_p_p_char arrWarnings = CreateCharArray(warnings.Length);
             int index = 0;
-            foreach (String channel in warnings)
+            foreach (String warning in warnings)
             {
-                AddToCharArray(arrChannels, channel, index, warnings.Length);
+                AddToCharArray(arrWarnings, warning, index, warnings.Length);
                 index++;
             }
             try
             {
-                NativeMethods.DeleteWarnings(SWIGTYPE_p_p_char.getCPtr(arrChannels));
+                NativeMethods.DeleteWarnings(SWIGTYPE_p_p_char.getCPtr(arrWarnings));
                 if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
             }
             finally
             {
-                DeleteCharArray(arrChannels);
+                DeleteCharArray(arrWarnings);
             }
         }
 
         /// <summary> Set engine params via setParams </summary>
-        public static void SetEngineParams(string arg0) {
-          NativeMethods.SetEngineParams(arg0);
+        public static void SetEngineParams(string engineParams) {
+          NativeMethods.SetEngineParams(engineParams);
           if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
         }
 

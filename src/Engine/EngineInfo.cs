@@ -1,5 +1,4 @@
 namespace Almevex.Engine { 
-    using Almevex.Engine;
     /// <summary>
     /// This class provides information about all components within an engine.
     /// </summary>

@@ -24,26 +24,26 @@ namespace Almevex.Engine
 
 		/**
 		 * Call to remove an EventConsumer that has been previously registered with this EngineManagement by calling ConnectEventConsumer.
-		 * @param evtConsume An EventConsumer to remove
+		 * @param consumer An EventConsumer to remove
 		 */
-		internal void UnregisterEventConsumer(Almevex.Event.EventConsumer evtConsume)
+		internal void UnregisterEventConsumer(Almevex.Event.EventConsumer consumer)
 		{
 			lock (consumers)
 			{
-				consumers.Remove(evtConsume);
+				consumers.Remove(consumer);
 			}
 		}
 
 		/**
 		 * Registers the EventConsumer to this.
 		 *
-		 * @param evtConsume The EventConsumer to add to this
+		 * @param consumer The EventConsumer to add to this
 		 */
-		private void RegisterEventConsumer(Almevex.Event.EventConsumer evtConsume)
+		private void RegisterEventConsumer(Almevex.Event.EventConsumer consumer)
 		{
 			lock (consumers)
 			{
-				consumers.Add(evtConsume);
+				consumers.Add(consumer);
 			}
 		}
 
@@ -432,10 +432,10 @@ namespace Almevex.Engine
 			if (cPtr != IntPtr.Zero)
 			{
 				List<string> warnings = new List<string>();
-				SWIGTYPE_p_p_char swigCPtr = new SWIGTYPE_p_p_char(cPtr, false);
-				for (int i = 0; !Api.CharArrayDone(swigCPtr, i); i++)
+				SWIGTYPE_p_p_char warningsArray = new SWIGTYPE_p_p_char(cPtr, false);
+				for (int i = 0; !Api.CharArrayDone(warningsArray, i); i++)
 				{
-					warnings.Add(Api.GetFromCharArray(swigCPtr, i));
+					warnings.Add(Api.GetFromCharArray(warningsArray, i));
 				}
 				ret = warnings.ToArray();
 			}
@@ -450,10 +450,10 @@ namespace Almevex.Engine
 			if (cPtr != IntPtr.Zero)
 			{
 				List<string> warnings = new List<string>();
-				SWIGTYPE_p_p_char swigCPtr = new SWIGTYPE_p_p_char(cPtr, false);
-				for (int i = 0; !Api.CharArrayDone(swigCPtr, i); i++)
+				SWIGTYPE_p_p_char warningsArray = new SWIGTYPE_p_p_char(cPtr, false);
+				for (int i = 0; !Api.CharArrayDone(warningsArray, i); i++)
 				{
-					warnings.Add(Api.GetFromCharArray(swigCPtr, i));
+					warnings.Add(Api.GetFromCharArray(warningsArray, i));
 				}
 				ret = warnings.ToArray();
 			}
@@ -545,10 +545,10 @@ namespace Almevex.Engine
 				if (cPtr != IntPtr.Zero)
 				{
 					List<string> warnings = new List<string>();
-					SWIGTYPE_p_p_char swigCPtr = new SWIGTYPE_p_p_char(cPtr, false);
-					for (int i = 0; !Api.CharArrayDone(swigCPtr, i); i++)
+					SWIGTYPE_p_p_char warningsArray = new SWIGTYPE_p_p_char(cPtr, false);
+					for (int i = 0; !Api.CharArrayDone(warningsArray, i); i++)
 					{
-						warnings.Add(Api.GetFromCharArray(swigCPtr, i));
+						warnings.Add(Api.GetFromCharArray(warningsArray, i));
 					}
 					ret = warnings.ToArray();
 				}
@@ -577,10 +577,10 @@ namespace Almevex.Engine
 				if (cPtr != IntPtr.Zero)
 				{
 					List<string> warnings = new List<string>();
-					SWIGTYPE_p_p_char swigCPtr = new SWIGTYPE_p_p_char(cPtr, false);
-					for (int i = 0; !Api.CharArrayDone(swigCPtr, i); i++)
+					SWIGTYPE_p_p_char warningsArray = new SWIGTYPE_p_p_char(cPtr, false);
+					for (int i = 0; !Api.CharArrayDone(warningsArray, i); i++)
 					{
-						warnings.Add(Api.GetFromCharArray(swigCPtr, i));
+						warnings.Add(Api.GetFromCharArray(warningsArray, i));
 					}
 					ret = warnings.ToArray();
 				}
@@ -596,11 +596,11 @@ namespace Almevex.Engine
 		internal void InjectCDP(byte[] cdpbytes, uint size, [MarshalAs(UnmanagedType.LPWStr)]string filename)
 		{
 			SWIGTYPE_p_unsigned_char cdpbytesArray = Api.CreateUCharArray(cdpbytes.Length);
-			int jarindex = 0;
+			int index = 0;
 			foreach (byte b in cdpbytes)
 			{
-				Api.AddToUCharArray(cdpbytesArray, b, jarindex);
-				jarindex++;
+				Api.AddToUCharArray(cdpbytesArray, b, index);
+				index++;
 			}
 			try
 			{
@@ -616,11 +616,11 @@ namespace Almevex.Engine
 		internal void InjectCDP(byte[] cdpbytes, uint size)
 		{
 			SWIGTYPE_p_unsigned_char cdpbytesArray = Api.CreateUCharArray(cdpbytes.Length);
-			int jarindex = 0;
+			int index = 0;
 			foreach (byte b in cdpbytes)
 			{
-				Api.AddToUCharArray(cdpbytesArray, b, jarindex);
-				jarindex++;
+				Api.AddToUCharArray(cdpbytesArray, b, index);
+				index++;
 			}
 			try
 			{
@@ -636,11 +636,11 @@ namespace Almevex.Engine
 		internal string[] InjectCDPWithWarnings(byte[] cdpbytes, uint size)
 		{
 			SWIGTYPE_p_unsigned_char cdpbytesArray = Api.CreateUCharArray(cdpbytes.Length);
-			int jarindex = 0;
+			int index = 0;
 			foreach (byte b in cdpbytes)
 			{
-				Api.AddToUCharArray(cdpbytesArray, b, jarindex);
-				jarindex++;
+				Api.AddToUCharArray(cdpbytesArray, b, index);
+				index++;
 			}
 			try
 			{
@@ -649,10 +649,10 @@ namespace Almevex.Engine
 				if (cPtr != IntPtr.Zero)
 				{
 					List<string> warnings = new List<string>();
-					SWIGTYPE_p_p_char swigCPtr = new SWIGTYPE_p_p_char(cPtr, false);
-					for (int i = 0; !Api.CharArrayDone(swigCPtr, i); i++)
+					SWIGTYPE_p_p_char warningsArray = new SWIGTYPE_p_p_char(cPtr, false);
+					for (int i = 0; !Api.CharArrayDone(warningsArray, i); i++)
 					{
-						warnings.Add(Api.GetFromCharArray(swigCPtr, i));
+						warnings.Add(Api.GetFromCharArray(warningsArray, i));
 					}
 					ret = warnings.ToArray();
 				}
@@ -668,11 +668,11 @@ namespace Almevex.Engine
 		internal string[] InjectCDPWithWarningsFilename(byte[] cdpbytes, uint size, [MarshalAs(UnmanagedType.LPWStr)]string filename)
 		{
 			SWIGTYPE_p_unsigned_char cdpbytesArray = Api.CreateUCharArray(cdpbytes.Length);
-			int jarindex = 0;
+			int index = 0;
 			foreach (byte b in cdpbytes)
 			{
-				Api.AddToUCharArray(cdpbytesArray, b, jarindex);
-				jarindex++;
+				Api.AddToUCharArray(cdpbytesArray, b, index);
+				index++;
 			}
 			try
 			{
@@ -681,10 +681,10 @@ namespace Almevex.Engine
 				if (cPtr != IntPtr.Zero)
 				{
 					List<string> warnings = new List<string>();
-					SWIGTYPE_p_p_char swigCPtr = new SWIGTYPE_p_p_char(cPtr, false);
-					for (int i = 0; !Api.CharArrayDone(swigCPtr, i); i++)
+					SWIGTYPE_p_p_char warningsArray = new SWIGTYPE_p_p_char(cPtr, false);
+					for (int i = 0; !Api.CharArrayDone(warningsArray, i); i++)
 					{
-						warnings.Add(Api.GetFromCharArray(swigCPtr, i));
+						warnings.Add(Api.GetFromCharArray(warningsArray, i));
 					}
 					ret = warnings.ToArray();
 				}
@@ -714,11 +714,11 @@ namespace Almevex.Engine
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			while (Api.ValidStatusIterator(iterator))
 			{
-				String s = Api.GetFirstStatusIterator(iterator);
-				String second = Api.GetSecondStatusIterator(iterator);
-				if (!dictionary.ContainsKey(s))
+				String key = Api.GetFirstStatusIterator(iterator);
+				String value = Api.GetSecondStatusIterator(iterator);
+				if (!dictionary.ContainsKey(key))
 				{
-					dictionary.Add(s, second);
+					dictionary.Add(key, value);
 				}
 				Api.NextStatusIterator(iterator);
 			}
@@ -738,16 +738,16 @@ namespace Almevex.Engine
 		{
 			RegisterEventConsumer(consumer);
 			consumer.RegisterEngineManagement(this);
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				IntPtr cPtr = NativeMethods.EngineManagement_ConnectEventConsumer__SWIG_0(swigCPtr, Almevex.Event.EventConsumer.getCPtr(consumer), SWIGTYPE_p_p_char.getCPtr(monitorscripts), disconnectSlow);
+				IntPtr cPtr = NativeMethods.EngineManagement_ConnectEventConsumer__SWIG_0(swigCPtr, Almevex.Event.EventConsumer.getCPtr(consumer), SWIGTYPE_p_p_char.getCPtr(channelsArray), disconnectSlow);
 				Almevex.Event.EventSupplier ret = (cPtr == IntPtr.Zero) ? null : new Almevex.Event.EventSupplier(cPtr, false);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				ret.Consumer = consumer;
@@ -755,7 +755,7 @@ namespace Almevex.Engine
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -769,16 +769,16 @@ namespace Almevex.Engine
 		{
 			RegisterEventConsumer(consumer);
 			consumer.RegisterEngineManagement(this);
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				IntPtr cPtr = NativeMethods.EngineManagement_ConnectEventConsumer__SWIG_1(swigCPtr, Almevex.Event.EventConsumer.getCPtr(consumer), SWIGTYPE_p_p_char.getCPtr(monitorscripts));
+				IntPtr cPtr = NativeMethods.EngineManagement_ConnectEventConsumer__SWIG_1(swigCPtr, Almevex.Event.EventConsumer.getCPtr(consumer), SWIGTYPE_p_p_char.getCPtr(channelsArray));
 				Almevex.Event.EventSupplier ret = (cPtr == IntPtr.Zero) ? null : new Almevex.Event.EventSupplier(cPtr, false);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				ret.Consumer = consumer;
@@ -786,7 +786,7 @@ namespace Almevex.Engine
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -801,22 +801,22 @@ namespace Almevex.Engine
 		public bool AttachAsEventConsumerTo(EngineManagement target, string[] channels, bool disconnectSlow, ConnectMode mode)
 		{
 			if (!Api.IsEngineInit()) throw new EngineException("Engine is not initialized, possibly due to call to EngineShutdown");
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_0(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(monitorscripts), disconnectSlow, (int)mode);
+				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_0(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(channelsArray), disconnectSlow, (int)mode);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				return ret;
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -834,22 +834,22 @@ namespace Almevex.Engine
 		public bool AttachAsEventConsumerTo(EngineManagement target, string[] channels, bool disconnectSlow)
 		{
 			if (!Api.IsEngineInit()) throw new EngineException("Engine is not initialized, possibly due to call to EngineShutdown");
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_1(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(monitorscripts), disconnectSlow);
+				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_1(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(channelsArray), disconnectSlow);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				return ret;
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -865,22 +865,22 @@ namespace Almevex.Engine
 		public bool AttachAsEventConsumerTo(EngineManagement target, string[] channels)
 		{
 			if (!Api.IsEngineInit()) throw new EngineException("Engine is not initialized, possibly due to call to EngineShutdown");
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_2(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(monitorscripts));
+				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_2(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(channelsArray));
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				return ret;
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -895,22 +895,22 @@ namespace Almevex.Engine
 		 */
 		public bool AttachAsEventConsumerTo([MarshalAs(UnmanagedType.LPWStr)]string host, int port, string[] channels, bool disconnectSlow, ConnectMode mode)
 		{
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_3(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(monitorscripts), disconnectSlow, (int)mode);
+				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_3(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(channelsArray), disconnectSlow, (int)mode);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				return ret;
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -928,22 +928,22 @@ namespace Almevex.Engine
 		 */
 		public bool AttachAsEventConsumerTo([MarshalAs(UnmanagedType.LPWStr)] string host, int port, string[] channels, bool disconnectSlow)
 		{
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_4(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(monitorscripts), disconnectSlow);
+				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_4(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(channelsArray), disconnectSlow);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				return ret;
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -959,22 +959,22 @@ namespace Almevex.Engine
 		 */
 		public bool AttachAsEventConsumerTo([MarshalAs(UnmanagedType.LPWStr)] string host, int port, string[] channels)
 		{
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_5(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(monitorscripts));
+				bool ret = NativeMethods.EngineManagement_AttachAsEventConsumerTo__SWIG_5(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(channelsArray));
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 				return ret;
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -987,21 +987,21 @@ namespace Almevex.Engine
 		public void DetachAsEventConsumerFrom(EngineManagement target, string[] channels, ConnectMode mode)
 		{
 			if (!Api.IsEngineInit()) throw new EngineException("Engine is not initialized, possibly due to call to EngineShutdown");
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_0(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(monitorscripts), (int)mode);
+				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_0(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(channelsArray), (int)mode);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -1017,21 +1017,21 @@ namespace Almevex.Engine
 		public void DetachAsEventConsumerFrom(EngineManagement target, string[] channels)
 		{
 			if (!Api.IsEngineInit()) throw new EngineException("Engine is not initialized, possibly due to call to EngineShutdown");
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_1(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(monitorscripts));
+				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_1(swigCPtr, EngineManagement.getCPtr(target), SWIGTYPE_p_p_char.getCPtr(channelsArray));
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -1044,21 +1044,21 @@ namespace Almevex.Engine
 		 */
 		public void DetachAsEventConsumerFrom([MarshalAs(UnmanagedType.LPWStr)]string host, int port, string[] channels, ConnectMode mode)
 		{
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_2(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(monitorscripts), (int)mode);
+				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_2(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(channelsArray), (int)mode);
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -1073,21 +1073,21 @@ namespace Almevex.Engine
 		 */
 		public void DetachAsEventConsumerFrom([MarshalAs(UnmanagedType.LPWStr)]string host, int port, string[] channels)
 		{
-			SWIGTYPE_p_p_char monitorscripts = Api.CreateCharArray(channels.Length);
+			SWIGTYPE_p_p_char channelsArray = Api.CreateCharArray(channels.Length);
 			int i = 0;
 			foreach (string s in channels)
 			{
-				Api.AddToCharArray(monitorscripts, s, i, channels.Length);
+				Api.AddToCharArray(channelsArray, s, i, channels.Length);
 				i++;
 			}
 			try
 			{
-				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_3(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(monitorscripts));
+				NativeMethods.EngineManagement_DetachAsEventConsumerFrom__SWIG_3(swigCPtr, host, port, SWIGTYPE_p_p_char.getCPtr(channelsArray));
 				if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();
 			}
 			finally
 			{
-				Api.DeleteCharArray(monitorscripts);
+				Api.DeleteCharArray(channelsArray);
 			}
 		}
 
@@ -1153,42 +1153,42 @@ namespace Almevex.Engine
 			List<NamedMonitorInfo> monitors = new List<NamedMonitorInfo>();
 			for (int i = 0; !Api.MonitorsDone(inspect, i); i++)
 			{
-				monitors.Add(new NamedMonitorInfo(Api.GetMonitorName(inspect, i), Api.GetMonitorPackage(inspect, i), Api.GetMonitorFullyQualifiedName(inspect, (i)), (uint)Api.GetMonitorSubmons(inspect, i)));
+				monitors.Add(new NamedMonitorInfo(Api.GetMonitorName(inspect, i), Api.GetMonitorPackage(inspect, i), Api.GetMonitorFullyQualifiedName(inspect, i), (uint)Api.GetMonitorSubmons(inspect, i)));
 			}
 			List<NamedJavaApplicationInfo> applications = new List<NamedJavaApplicationInfo>();
 			for (int i = 0; !Api.JavaAppsDone(inspect, i); i++)
 			{
-				applications.Add(new NamedJavaApplicationInfo(Api.GetJavaName(inspect, i), Api.GetJavaPackage(inspect, i), Api.GetJavaFullyQualifiedName(inspect, (i)), Api.GetJavaNumListeners(inspect, i)));
+				applications.Add(new NamedJavaApplicationInfo(Api.GetJavaName(inspect, i), Api.GetJavaPackage(inspect, i), Api.GetJavaFullyQualifiedName(inspect, i), Api.GetJavaNumListeners(inspect, i)));
 			}
 			List<NamedAggregateInfo> aggregates = new List<NamedAggregateInfo>();
 			for (int i = 0; !Api.AggregatesDone(inspect, i); i++)
 			{
-				aggregates.Add(new NamedAggregateInfo(Api.GetAggregateName(inspect, i), Api.GetAggregatePackage(inspect, i), Api.GetAggregateFullyQualifiedName(inspect, (i))));
+				aggregates.Add(new NamedAggregateInfo(Api.GetAggregateName(inspect, i), Api.GetAggregatePackage(inspect, i), Api.GetAggregateFullyQualifiedName(inspect, i)));
 			}
 			List<NamedEventTypeInfo> eventTypes = new List<NamedEventTypeInfo>();
 			for (int i = 0; !Api.EventTypesDone(inspect, i); i++)
 			{
-				eventTypes.Add(new NamedEventTypeInfo(Api.GetEventTypeName(inspect, i), Api.GetEventTypePackage(inspect, i), Api.GetEventTypeFullyQualifiedName(inspect, (i)), Api.GetEventTypeNumEventTemplates(inspect, i)));
+				eventTypes.Add(new NamedEventTypeInfo(Api.GetEventTypeName(inspect, i), Api.GetEventTypePackage(inspect, i), Api.GetEventTypeFullyQualifiedName(inspect, i), Api.GetEventTypeNumEventTemplates(inspect, i)));
 			}
 			List<NamedTimerInfo> timers = new List<NamedTimerInfo>();
 			for (int i = 0; !Api.TimersDone(inspect, i); i++)
 			{
-				timers.Add(new NamedTimerInfo(Api.GetTimerName(inspect, i), Api.GetTimerPackage(inspect, i), Api.GetTimerFullyQualifiedName(inspect, (i)), Api.GetTimerNumTimers(inspect, i)));
+				timers.Add(new NamedTimerInfo(Api.GetTimerName(inspect, i), Api.GetTimerPackage(inspect, i), Api.GetTimerFullyQualifiedName(inspect, i), Api.GetTimerNumTimers(inspect, i)));
 			}
 			List<NamedContextInfo> contexts = new List<NamedContextInfo>();
 			for (int i = 0; !Api.ContextsDone(inspect, i); i++)
 			{
-				contexts.Add(new NamedContextInfo(Api.GetContextName(inspect, i), Api.GetContextPackage(inspect, i), Api.GetContextFullyQualifiedName(inspect, (i)), Api.GetContextNumSubMonitors(inspect, i), Api.GetContextQueueSize(inspect, i), Api.GetContextChannels(inspect, i)));
+				contexts.Add(new NamedContextInfo(Api.GetContextName(inspect, i), Api.GetContextPackage(inspect, i), Api.GetContextFullyQualifiedName(inspect, i), Api.GetContextNumSubMonitors(inspect, i), Api.GetContextQueueSize(inspect, i), Api.GetContextChannels(inspect, i)));
 			}
 			List<NamedReceiverInfo> receivers = new List<NamedReceiverInfo>();
 			for (int i = 0; !Api.ReceiversDone(inspect, i); i++)
 			{
-				receivers.Add(new NamedReceiverInfo(Api.GetReceiverName(inspect, i), Api.GetReceiverPackage(inspect, i), Api.GetReceiverFullyQualifiedName(inspect, (i)), Api.GetReceiverAddress(inspect, i), Api.GetReceiverQueueSize(inspect, i), Api.GetReceiverChannels(inspect, i)));
+				receivers.Add(new NamedReceiverInfo(Api.GetReceiverName(inspect, i), Api.GetReceiverPackage(inspect, i), Api.GetReceiverFullyQualifiedName(inspect, i), Api.GetReceiverAddress(inspect, i), Api.GetReceiverQueueSize(inspect, i), Api.GetReceiverChannels(inspect, i)));
 			}
 			List<NamedPluginReceiverInfo> pluginReceivers = new List<NamedPluginReceiverInfo>();
 			for (int i = 0; !Api.PluginReceiversDone(inspect, i); i++)
 			{
-				pluginReceivers.Add(new NamedPluginReceiverInfo(Api.GetPluginReceiverName(inspect, i), Api.GetPluginReceiverPackage(inspect, i), Api.GetPluginReceiverFullyQualifiedName(inspect, (i)), Api.GetPluginReceiverQueueSize(inspect, i), Api.GetPluginReceiverChannels(inspect, i)));
+				pluginReceivers.Add(new NamedPluginReceiverInfo(Api.GetPluginReceiverName(inspect, i), Api.GetPluginReceiverPackage(inspect, i), Api.GetPluginReceiverFullyQualifiedName(inspect, i), Api.GetPluginReceiverQueueSize(inspect, i), Api.GetPluginReceiverChannels(inspect, i)));
 			}
 			NativeMethods.DeleteInfo(SWIGTYPE_p_com__almevex__engine__EngineInfo.getCPtr(inspect));
 			if (NativeMethods.SWIGPendingException.Pending) throw NativeMethods.SWIGPendingException.Retrieve();

@@ -20,7 +20,7 @@ namespace Almevex.Engine
         
         internal EngineStatus(System.Collections.Generic.Dictionary<string, string> propertyMap, string displayString)
         {
-            mPropertyMap = (propertyMap);
+            mPropertyMap = propertyMap;
             this.displayString = displayString;
         }
 
@@ -56,7 +56,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (UInt32)Convert.ToUInt32(mPropertyMap["numContexts"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numContexts"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
 
@@ -67,7 +67,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numMonitors"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numMonitors"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
 
@@ -78,7 +78,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numProcesses"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numProcesses"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -90,7 +90,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numJavaApplications"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numJavaApplications"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numListeners"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numListeners"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
 
@@ -112,7 +112,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numSubListeners"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numSubListeners"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
 
@@ -123,7 +123,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numEventTypes"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numEventTypes"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
 
@@ -134,7 +134,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numQueuedFastTrack"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numQueuedFastTrack"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -146,7 +146,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numQueuedInput"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numQueuedInput"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
 
@@ -157,7 +157,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (ulong)Convert.ToUInt64(mPropertyMap["numReceived"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt64(mPropertyMap["numReceived"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
         }
         
@@ -168,7 +168,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (ulong)Convert.ToUInt64(mPropertyMap["numProcessed"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt64(mPropertyMap["numProcessed"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -180,7 +180,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (ulong)Convert.ToUInt64(mPropertyMap["numFastTracked"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt64(mPropertyMap["numFastTracked"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -192,7 +192,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numConsumers"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numConsumers"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -204,7 +204,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numOutEventsQueued"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numOutEventsQueued"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -216,7 +216,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (ulong)Convert.ToUInt64(mPropertyMap["numEmits"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt64(mPropertyMap["numEmits"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -228,7 +228,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (ulong)Convert.ToUInt64(mPropertyMap["numOutEventsSent"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt64(mPropertyMap["numOutEventsSent"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -241,7 +241,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["numInputQueuedInput"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["numInputQueuedInput"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -265,7 +265,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["mostBackedUpICQueueSize"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["mostBackedUpICQueueSize"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -289,7 +289,7 @@ namespace Almevex.Engine
         {
             get
             {
-                return (uint)Convert.ToUInt32(mPropertyMap["slowestReceiverQueueSize"], System.Globalization.NumberFormatInfo.InvariantInfo);
+                return Convert.ToUInt32(mPropertyMap["slowestReceiverQueueSize"], System.Globalization.NumberFormatInfo.InvariantInfo);
             }
 
         }
@@ -303,7 +303,7 @@ namespace Almevex.Engine
             return displayString;
         }
 
-        private string prep(string key)
+        private string userKey(string key)
         {
             return "user-" + key;
         }
@@ -316,12 +316,12 @@ namespace Almevex.Engine
         /// <returns>The string representation of the user-key pair.</returns>
         public string getUserString(string key)
         {
-            string o;
-            if (mPropertyMap.TryGetValue(prep(key), out o))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
-                return (string)o;
+                return value;
             }
-            throw new EngineException("Key not found, key: " + prep(key));
+            throw new EngineException("Key not found, key: " + userKey(key));
         }
 
         /// <summary>
@@ -332,12 +332,12 @@ namespace Almevex.Engine
         /// <returns>The string representation of the user-key pair, or 'alt' if the query returned null.</returns>
         public string getUserStringOr(string key, string alt)
         {
-            string o;
-            if (mPropertyMap.TryGetValue(prep(key), out o))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
-                return (string)o;
+                return value;
             }
-            LOGGER.Debug("Key not found, key: " + prep(key));
+            LOGGER.Debug("Key not found, key: " + userKey(key));
             return alt;
         }
 
@@ -349,19 +349,19 @@ namespace Almevex.Engine
         /// <exception cref="EngineException">If the key couldn't be found, or couldn't be parsed into the requested type.</exception>
         public int getUserInt(string key)
         {
-            string ss;
-            if (mPropertyMap.TryGetValue(prep(key), out ss))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
                 try
                 {
-                    return int.Parse(ss, System.Globalization.NumberFormatInfo.InvariantInfo);
+                    return int.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
                 }
                 catch (FormatException)
                 {
                     throw new EngineException("Parsing error");
                 }
             }
-            throw new EngineException("Key not found, key: " + prep(key));
+            throw new EngineException("Key not found, key: " + userKey(key));
         }
 
         /// <summary>
@@ -373,19 +373,19 @@ namespace Almevex.Engine
         /// <returns>An int the user has injected into the engine status, or 'alt' if the query returned null.</returns>
         public int getUserIntOr(string key, int alt)
         {
-            string ss;
-            if (mPropertyMap.TryGetValue(prep(key), out ss))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
                 try
                 {
-                    return int.Parse(ss, System.Globalization.NumberFormatInfo.InvariantInfo);
+                    return int.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
                 }
                 catch (FormatException)
                 {
                     throw new EngineException("Parsing error");
                 }
             }
-            LOGGER.Debug("Key not found, key: " + prep(key));
+            LOGGER.Debug("Key not found, key: " + userKey(key));
             return alt;
         }
 
@@ -405,19 +405,19 @@ namespace Almevex.Engine
         /// <returns>float the user has injected into the engine status.</returns>
         public float getUserFloat(string key)
         {
-            string ss;
-            if (mPropertyMap.TryGetValue(prep(key), out ss))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
                 try
                 {
-                    return float.Parse(ss, System.Globalization.NumberFormatInfo.InvariantInfo);
+                    return float.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
                 }
                 catch (FormatException)
                 {
-                    return handleNaN(ss);
+                    return handleNaN(value);
                 }
             }
-            throw new EngineException("Key not found, key: " + prep(key));
+            throw new EngineException("Key not found, key: " + userKey(key));
         }
 
         /// <summary>
@@ -429,19 +429,19 @@ namespace Almevex.Engine
         /// <returns>A float the user has injected into the engine status, or 'alt' if the query returned null.</returns>
         public float getUserFloatOr(string key, float alt)
         {
-            string ss;
-            if (mPropertyMap.TryGetValue(prep(key), out ss))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
                 try
                 {
-                    return float.Parse(ss, System.Globalization.NumberFormatInfo.InvariantInfo);
+                    return float.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
                 }
                 catch (FormatException)
                 {
-                    return handleNaN(ss);
+                    return handleNaN(value);
                 }
             }
-            LOGGER.Debug("Key not found, key: " + prep(key));
+            LOGGER.Debug("Key not found, key: " + userKey(key));
             return alt;
         }
 
@@ -453,19 +453,19 @@ namespace Almevex.Engine
         /// <returns>A bool the user has injected into the engine status.</returns>
         public bool getUserBool(string key)
         {
-            string ss;
-            if (mPropertyMap.TryGetValue(prep(key), out ss))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
                 try
                 {
-                    return bool.Parse(ss);
+                    return bool.Parse(value);
                 }
                 catch (FormatException)
                 {
                     throw new EngineException("Parsing error");
                 }
             }
-            throw new EngineException("Key not found, key: " + prep(key));
+            throw new EngineException("Key not found, key: " + userKey(key));
         }
 
         /// <summary>
@@ -477,19 +477,19 @@ namespace Almevex.Engine
         /// <returns>A bool the user has injected into the engine status, or 'alt' if the query returned null.</returns>
         public bool getUserBoolOr(string key, bool alt)
         {
-            string ss;
-            if (mPropertyMap.TryGetValue(prep(key), out ss))
+            string value;
+            if (mPropertyMap.TryGetValue(userKey(key), out value))
             {
                 try
                 {
-                    return bool.Parse(ss);
+                    return bool.Parse(value);
                 }
                 catch (FormatException)
                 {
                     throw new EngineException("Parsing error");
                 }
             }
-            LOGGER.Debug("Key not found, key: " + prep(key));
+            LOGGER.Debug("Key not found, key: " + userKey(key));
             return alt;
         }
     }

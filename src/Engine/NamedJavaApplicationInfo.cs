@@ -11,14 +11,14 @@ namespace Almevex.Engine
         /// <summary>
         /// Constructs a named named java application information instance.
         /// </summary>
-        /// <param name="Package">The package name of java application.</param>
-        /// <param name="Name">Name attribute of java application as shown in engine status report (which is same as super.name).</param>
-        /// <param name="QualifiedName">Qualified name attribute of java application as shown in engine status report.</param>
-        /// <param name="NumListeners">Number of listeners created by given java application.</param>
-        internal NamedJavaApplicationInfo(string Name, string Package, string QualifiedName, uint NumListeners)
-            : base(Name, Package, QualifiedName)
+        /// <param name="package">The package name of java application.</param>
+        /// <param name="name">Name attribute of java application as shown in engine status report (which is same as super.name).</param>
+        /// <param name="qualifiedName">Qualified name attribute of java application as shown in engine status report.</param>
+        /// <param name="numListeners">Number of listeners created by given java application.</param>
+        internal NamedJavaApplicationInfo(string name, string package, string qualifiedName, uint numListeners)
+            : base(name, package, qualifiedName)
         {
-            mNumListeners = NumListeners;
+            mNumListeners = numListeners;
         }
 
         /// <returns>Number of listeners created by given java application.</returns>
