@@ -23,10 +23,10 @@ namespace Almevex.Engine.Client
 		int ConnectionPollingInterval { get; set; }
 
 		/// <summary>Replaces the policy that decides when the client may reconnect (null: always).</summary>
-		void SetReconnectPolicy(IReconnectPolicy p);
+		void SetReconnectPolicy(IReconnectPolicy policy);
 
 		/// <summary>Waits this many milliseconds after a disconnection before reconnecting (0: no wait).</summary>
-		void SetReconnectPeriod(long t);
+		void SetReconnectPeriod(long period);
 
 		void PingServer();
 	}

@@ -571,7 +571,7 @@ namespace Almevex.Engine.Client.Internal {
 		}
 		
 		private void Disconnect(bool isClientLockHeld) {
-			EngineException nameDisconnectErrorMessage = null;
+			EngineException disconnectError = null;
 			AssertNotOnDeliveryThread();
 			
 			LOGGER.Debug("EngineClient.Disconnect() - entered");
@@ -582,7 +582,7 @@ namespace Almevex.Engine.Client.Internal {
 					try {
 						this.DisconnectDestroyRemoveAllConsumers(false, true);
 					} catch (EngineException ee) {
-						nameDisconnectErrorMessage = ee;
+						disconnectError = ee;
 						// Will continue with disconnect process
 					}
 				
@@ -623,7 +623,7 @@ namespace Almevex.Engine.Client.Internal {
 					}
 				} //end lock(connectLock)
 				
-				if(null != nameDisconnectErrorMessage) throw nameDisconnectErrorMessage;
+				if(null != disconnectError) throw disconnectError;
 			} finally {
 				LOGGER.Debug("EngineClient.Disconnect() - [finally] done");
 			}
@@ -669,25 +669,25 @@ namespace Almevex.Engine.Client.Internal {
 		
 		/**
 		 * Public method to change the current reconnect management strategy.
-		 * @param p the new {@link IReconnectPolicy} object to use. This will replace,
+		 * @param policy the new {@link IReconnectPolicy} object to use. This will replace,
 		 *   and <strong>remove</strong> any previous policy.
 		 */
-		public void SetReconnectPolicy(IReconnectPolicy p) {
+		public void SetReconnectPolicy(IReconnectPolicy policy) {
 			lock(connectLock) {
 			
 				if(_reconnectPolicy != null) {
 					_reconnectPolicy.Deregister(this);
 				}
 
-				_reconnectPolicy = p;
+				_reconnectPolicy = policy;
 			} //end synchronize
 		}
 		
 		/** {@link IEngineClient#setReconnectPeriod(long)}   */
-		public void SetReconnectPeriod(long t) {
+		public void SetReconnectPeriod(long period) {
 			lock(connectLock) {
-				defaultTimeoutReconnectPolicy.ReconnectPeriod = t;
-				SetReconnectPolicy(t > 0 ? defaultTimeoutReconnectPolicy : null);
+				defaultTimeoutReconnectPolicy.ReconnectPeriod = period;
+				SetReconnectPolicy(period > 0 ? defaultTimeoutReconnectPolicy : null);
 			}
 		}
 
@@ -817,7 +817,7 @@ namespace Almevex.Engine.Client.Internal {
 			bool eof;
 
 			/** Get the current time in ms - for calculating sleep periods. */
-			long startTime = (DateTime.Now.Ticks - 621355968000000000L) / 10000;
+			long startTime = (DateTime.Now.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
 			if(LOGGER.DebugEnabled()) {
 				LOGGER.Debug("EngineClient.SendEventsFromBufferedReader() - set startTime to (ms since epoch): " + startTime);
 			}
@@ -832,7 +832,7 @@ namespace Almevex.Engine.Client.Internal {
 
 				if(timestamp != long.MinValue) {
 					/** Calculate the sleep time to match supplied timestamps. */
-					currentTimeMS = (DateTime.Now.Ticks - 621355968000000000L) / 10000;
+					currentTimeMS = (DateTime.Now.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
 					currentTimeMS -= startTime;
 
 					/** If the current time is before the specified timestamp, then sleep */
@@ -1023,11 +1023,11 @@ namespace Almevex.Engine.Client.Internal {
 						new StreamReader(Console.OpenStandardInput(),Encoding.Default);
 					DeleteNamesFromBufferedReader(bufferedReader, force);
 				} else {
-					FileInfo asiFile = new FileInfo(s);
-					if((File.Exists(asiFile.FullName)||Directory.Exists(asiFile.FullName)) && File.Exists(asiFile.FullName)) {
+					FileInfo file = new FileInfo(s);
+					if(File.Exists(file.FullName)) {
 						try {
 							StreamReader bufferedReader = 
-								Almevex.Util.I18N.CreateStreamReader(asiFile, utf8);
+								Almevex.Util.I18N.CreateStreamReader(file, utf8);
 							if(_verbose) Console.Out.WriteLine("Deleting names from file '" + s +"'...");
 							DeleteNamesFromBufferedReader(bufferedReader, force);
 						}catch(FileNotFoundException e) {
@@ -1049,7 +1049,7 @@ namespace Almevex.Engine.Client.Internal {
 			_cancelDeleteFileRead = false;
 			if(LOGGER.DebugEnabled()) LOGGER.Debug("EngineClient.DeleteNamesFromBufferedReader() - entered.");
 			
-			string line = new StringBuilder().ToString();
+			string line = "";
 			int lineCount = 0;
 			while(!_cancelDeleteFileRead && line != null)
 			{
@@ -1193,11 +1193,11 @@ namespace Almevex.Engine.Client.Internal {
 
 					KillNamesFromBufferedReader(bufferedReader);
 				} else {
-					System.IO.FileInfo asiFile = new System.IO.FileInfo(s);
-					if((System.IO.File.Exists(asiFile.FullName)||System.IO.Directory.Exists(asiFile.FullName)) && System.IO.File.Exists(asiFile.FullName)) {
+					System.IO.FileInfo file = new System.IO.FileInfo(s);
+					if(System.IO.File.Exists(file.FullName)) {
 						try {
 							System.IO.StreamReader bufferedReader = 
-								Almevex.Util.I18N.CreateStreamReader(asiFile, utf8);
+								Almevex.Util.I18N.CreateStreamReader(file, utf8);
 							if(_verbose) System.Console.Out.WriteLine("Killing names from file '" + s +"'...");
 							KillNamesFromBufferedReader(bufferedReader);
 						}catch(System.IO.FileNotFoundException e) {
@@ -1219,7 +1219,7 @@ namespace Almevex.Engine.Client.Internal {
 			_cancelDeleteFileRead = false;
 			if(LOGGER.DebugEnabled()) LOGGER.Debug("EngineClient.KillNamesFromBufferedReader() - entered.");
 			
-			string line = new StringBuilder().ToString();
+			string line = "";
 			int lineCount = 0;
 			while(!_cancelDeleteFileRead && line != null)
 			{
@@ -1290,20 +1290,20 @@ namespace Almevex.Engine.Client.Internal {
 					if(!System.IO.File.Exists(s) && !System.IO.Directory.Exists(s))
 						throw new EngineException("Input file '" + s + "' does not exist");
 						
-					System.IO.FileInfo asiFile = new System.IO.FileInfo(s);
-					if(!asiFile.Exists) throw new EngineException("Input file '" + s + "' is not a plain file (maybe a directory)");
+					System.IO.FileInfo file = new System.IO.FileInfo(s);
+					if(!file.Exists) throw new EngineException("Input file '" + s + "' is not a plain file (maybe a directory)");
 							
 					StreamReader bufferedReader = null;
 					try{
 						bufferedReader = 
-							Almevex.Util.I18N.CreateStreamReader(asiFile, utf8);
+							Almevex.Util.I18N.CreateStreamReader(file, utf8);
 						
 						if(_verbose) Console.Out.WriteLine("Injecting MonitorScript from file '" + s +"'...");
 						
 						try {
 							InjectMonitorScriptFromBufferedReader(bufferedReader, s); 
 						} catch(EngineException e) {
-							throw new EngineException(asiFile + ": " + e.Message, e);
+							throw new EngineException(file + ": " + e.Message, e);
 						}
 					}catch(FileNotFoundException e)	{
 						throw new EngineException("Couldn't open input file '" + s + "'", e);
@@ -1344,7 +1344,7 @@ namespace Almevex.Engine.Client.Internal {
 			
 			while(!_cancelInjectFileRead && numRead != 0) {
 				try{
-					numRead = bufferedReader.ReadBlock(tmp, 0, 1000);
+					numRead = bufferedReader.ReadBlock(tmp, 0, tmp.Length);
 				}catch(System.IO.IOException) {
 					LOGGER.Warn("EngineClient.InjectMonitorScriptFromBufferedReader() - IOException while reading from buffer.");
 					numRead = 0;
@@ -1429,15 +1429,15 @@ namespace Almevex.Engine.Client.Internal {
 					if(!System.IO.File.Exists(s) && !System.IO.Directory.Exists(s))
 						throw new EngineException("Input file '" + s + "' does not exist");
 
-					System.IO.FileInfo asiFile = new System.IO.FileInfo(s);
-					if(!asiFile.Exists) throw new EngineException("Input file '" + s + "' is not a plain file (maybe a directory)");
+					System.IO.FileInfo file = new System.IO.FileInfo(s);
+					if(!file.Exists) throw new EngineException("Input file '" + s + "' is not a plain file (maybe a directory)");
 
 					System.IO.BufferedStream bufferedInputStream = null;
 					try {
 						bufferedInputStream =
 								new System.IO.BufferedStream(
 								new System.IO.FileStream(
-								asiFile.FullName, 
+								file.FullName, 
 								System.IO.FileMode.Open, 
 								System.IO.FileAccess.Read));
 						if(_verbose) {
@@ -1475,7 +1475,7 @@ namespace Almevex.Engine.Client.Internal {
 				LOGGER.Debug("EngineClient.InjectJavaApplicationFromBufferedInputStream() - entered.");
 			}
 			
-			MemoryStream sb = new MemoryStream();
+			MemoryStream bytes = new MemoryStream();
 			byte[] tmp = new byte[256];
 			int numRead = 0;
 			int bytesRead = 0;
@@ -1493,7 +1493,7 @@ namespace Almevex.Engine.Client.Internal {
 					numRead = -1;
 				}
 				if(numRead > 0) {
-					sb.Write(tmp, 0, numRead);
+					bytes.Write(tmp, 0, numRead);
 					bytesRead += numRead;
 				}
 			}
@@ -1502,7 +1502,7 @@ namespace Almevex.Engine.Client.Internal {
 				if(LOGGER.DebugEnabled()) {
 					LOGGER.Debug("EngineClient.InjectJavaApplicationFromBufferedInputStream() - read " + bytesRead + " bytes of Jar file.");
 				}
-				InjectJavaApplication(sb.ToArray());
+				InjectJavaApplication(bytes.ToArray());
 			}
 		}
 		
@@ -1574,15 +1574,15 @@ namespace Almevex.Engine.Client.Internal {
 					if(!System.IO.File.Exists(s) && !System.IO.Directory.Exists(s))
 						throw new EngineException("Input file '" + s + "' does not exist");
 
-					System.IO.FileInfo asiFile = new System.IO.FileInfo(s);
-					if(!asiFile.Exists) throw new EngineException("Input file '" + s + "' is not a plain file (maybe a directory)");
+					System.IO.FileInfo file = new System.IO.FileInfo(s);
+					if(!file.Exists) throw new EngineException("Input file '" + s + "' is not a plain file (maybe a directory)");
 
 					System.IO.BufferedStream bufferedInputStream = null;
 					try {
 						bufferedInputStream =
 							new System.IO.BufferedStream(
 							new System.IO.FileStream(
-							asiFile.FullName, 
+							file.FullName, 
 							System.IO.FileMode.Open, 
 							System.IO.FileAccess.Read));
 						if(_verbose) {
@@ -1620,7 +1620,7 @@ namespace Almevex.Engine.Client.Internal {
 				LOGGER.Debug("EngineClient.InjectCDPFromBufferedInputStream() - entered.");
 			}
 			
-			MemoryStream sb = new MemoryStream();
+			MemoryStream bytes = new MemoryStream();
 			byte[] tmp = new byte[256];
 			int numRead = -1;
 			int bytesRead = 0;
@@ -1633,7 +1633,7 @@ namespace Almevex.Engine.Client.Internal {
 					numRead = 0;
 				}
 				if(numRead > 0) {
-					sb.Write(tmp, 0, numRead);
+					bytes.Write(tmp, 0, numRead);
 					bytesRead += numRead;
 				}
 				}
@@ -1642,7 +1642,7 @@ namespace Almevex.Engine.Client.Internal {
 				if(LOGGER.DebugEnabled()) {
 					LOGGER.Debug("EngineClient.InjectCDPFromBufferedInputStream() - read " + bytesRead + " bytes of CDP file.");
 				}
-				InjectCDP(sb.ToArray(), filename);
+				InjectCDP(bytes.ToArray(), filename);
 				}
 				}
 		
@@ -2335,14 +2335,14 @@ namespace Almevex.Engine.Client.Internal {
 
 				checkArrayForNullElements(channels);
 
-				EngineClient.Consumer tmpConsumer = null;
+				EngineClient.Consumer consumer = null;
 
 #pragma warning disable 420	// "A reference to a volatile field will not be treated as volatile"
 				lock(this.fieldsLock) {
 					if(!_namedConsumerMap.ContainsKey(uniqueName))
 					{
-						tmpConsumer = new EngineClient.Consumer(this, uniqueName, channels, disconnectSlow, async);
-						_namedConsumerMap[uniqueName] = tmpConsumer;
+						consumer = new EngineClient.Consumer(this, uniqueName, channels, disconnectSlow, async);
+						_namedConsumerMap[uniqueName] = consumer;
 
 						LOGGER.Debug("EngineClient.AddConsumer() - new Consumer added. uniqueName: \"" + uniqueName + "\".");
 					}
@@ -2355,13 +2355,13 @@ namespace Almevex.Engine.Client.Internal {
 				}
 #pragma warning restore 420
 	
-				if(null != tmpConsumer) {
+				if(null != consumer) {
 					try {
 						if(IsEngineManagementConnected)
 						{
 							try {
 								LOGGER.Debug("EngineClient.AddConsumer() - connecting consumer with uniqueName: \"" + uniqueName + "\".");
-								tmpConsumer.ConnectConsumer();
+								consumer.ConnectConsumer();
 							} catch(EngineException ee) {
 								LOGGER.Warn("EngineClient.AddConsumer() - Failed to connect consumer with uniqueName: \"" + uniqueName + "\". Exception will be rethrown after ActionFailed(). Detail: " + ee.Message);
 								this.ActionFailed();
@@ -2376,15 +2376,15 @@ namespace Almevex.Engine.Client.Internal {
 							EngineClient.Consumer lookupConsumer = null;
 							if(_namedConsumerMap.TryGetValue(uniqueName, out lookupConsumer))
 							{
-								if(lookupConsumer == tmpConsumer)
-									_activeNamedConsumerMap.Add(uniqueName, tmpConsumer);
+								if(lookupConsumer == consumer)
+									_activeNamedConsumerMap.Add(uniqueName, consumer);
 							}
 						}
 	
 						CheckAllConsumersConnected();
 					}
 				}
-				return tmpConsumer;
+				return consumer;
 			}
 		}
 		
@@ -2475,22 +2475,22 @@ namespace Almevex.Engine.Client.Internal {
 				return;
 			}
 			
-			IConsumerOperations tmpConsumer = null;
+			EngineClient.Consumer consumer = null;
 			lock(this.fieldsLock) {
 				if(_namedConsumerMap.ContainsKey(uniqueName))
 				{
-					tmpConsumer = _namedConsumerMap[uniqueName];
+					consumer = _namedConsumerMap[uniqueName];
 					_namedConsumerMap.Remove(uniqueName);
 					if(_activeNamedConsumerMap.ContainsKey(uniqueName)) _activeNamedConsumerMap.Remove(uniqueName);
 				}
 			}
 			
-			if(tmpConsumer != null)
+			if(consumer != null)
 			{
 				try {
 					try {
 						LOGGER.Debug("EngineClient.RemoveConsumer() - disconnecting consumer with uniqueName: \"" + uniqueName + "\"");
-						((EngineClient.Consumer)tmpConsumer).DisconnectConsumer(true);
+						consumer.DisconnectConsumer(true);
 					} catch(EngineException ee) {
 						string msg = "Failed to disconnect consumer with uniqueName: \"" + uniqueName + "\". Detail: " + ee.Message;
 						LOGGER.Warn("EngineClient.RemoveConsumer() - " + msg);
@@ -2498,8 +2498,7 @@ namespace Almevex.Engine.Client.Internal {
 					}
 				}
 				finally {
-					EngineClient.Consumer realconsumer = tmpConsumer as EngineClient.Consumer;
-					if (realconsumer!=null) realconsumer.Destroy();
+					consumer.Destroy();
 				}
 			}
 		}
@@ -2659,8 +2658,8 @@ namespace Almevex.Engine.Client.Internal {
 						if(LOGGER.DebugEnabled()) LOGGER.Debug("EngineClient.Reconnect() - calling disconnect on EngineManagement object " + oldManagement.GetHashCode());
 						try {
 							Api.DisconnectFromEngine(oldManagement);
-						} catch(EngineException eeee) {
-							LOGGER.WarnWithDebugStackTrace("EngineClient.Reconnect() - EngineException while calling engineManagement.Disconnect(). IGNORED. Detail: ", eeee);
+						} catch(EngineException ee) {
+							LOGGER.WarnWithDebugStackTrace("EngineClient.Reconnect() - EngineException while calling engineManagement.Disconnect(). IGNORED. Detail: ", ee);
 						}
 					}
 
@@ -2722,9 +2721,9 @@ namespace Almevex.Engine.Client.Internal {
 				if(_connectionPollingThread==null) return null;
 				LOGGER.Debug("EngineClient.stopConnectionPollingThread() - stopping connectionPollingThread...");
 				_connectionPollingThread.Cancel();
-				Almevex.Util.AlmevexThread toStop2 = _connectionPollingThread;
+				Almevex.Util.AlmevexThread toStop = _connectionPollingThread;
 				_connectionPollingThread=null;
-				return toStop2;
+				return toStop;
 			}
 		}
         
@@ -2859,7 +2858,7 @@ namespace Almevex.Engine.Client.Internal {
 			private long disconnectTime = 0;
 			private readonly TimeHelper time = TimeHelper.GetInstance();
 			private long reconnectPeriod = 0;
-			public long ReconnectPeriod { set { Thread.VolatileWrite(ref reconnectPeriod, value); } }
+			public long ReconnectPeriod { set { Volatile.Write(ref reconnectPeriod, value); } }
 
 			public TimeoutReconnectPolicy(IEngineClient owner)
 			{
@@ -2868,24 +2867,24 @@ namespace Almevex.Engine.Client.Internal {
 
 			public bool CanConnectNow(IEngineClient client) {
 				// all loads are atomic, don't need a lock here
-				long rp = Thread.VolatileRead(ref reconnectPeriod), dt = Thread.VolatileRead(ref disconnectTime);
-				if(EngineClient.LOGGER.DebugEnabled()) EngineClient.LOGGER.Debug("TimeoutReconnectPolicy: Deciding whether to allow connection: disconnectTime="+dt+" reconnect period="+rp+" difference="+(time.CurrentTimeMillis - dt));
+				long period = Volatile.Read(ref reconnectPeriod), disconnectedAt = Volatile.Read(ref disconnectTime);
+				if(EngineClient.LOGGER.DebugEnabled()) EngineClient.LOGGER.Debug("TimeoutReconnectPolicy: Deciding whether to allow connection: disconnectTime="+disconnectedAt+" reconnect period="+period+" difference="+(time.CurrentTimeMillis - disconnectedAt));
 				
-				if(dt==0 || rp<=0 ) {
+				if(disconnectedAt==0 || period<=0 ) {
 					return true;
 				}
 				
-				return (time.CurrentTimeMillis - dt) > rp;
+				return (time.CurrentTimeMillis - disconnectedAt) > period;
 			}
 			
 			public virtual void PropertyChange(object sender, PropertyChangedEventArgs evt) { // watch for allConsumersConnected
-				if(Thread.VolatileRead(ref reconnectPeriod) > 0 && evt.PropertyName == "allConsumersConnected") {
+				if(Volatile.Read(ref reconnectPeriod) > 0 && evt.PropertyName == "allConsumersConnected") {
 					// Use allConsumersConnected as this tells us whether inbound channels are working
-					bool b = (bool)evt.NewValue;
-					if(!b || (b && Thread.VolatileRead(ref disconnectTime) == 0)) {
+					bool allConnected = (bool)evt.NewValue;
+					if(!allConnected || (allConnected && Volatile.Read(ref disconnectTime) == 0)) {
 						if(EngineClient.LOGGER.DebugEnabled()) EngineClient.LOGGER.Debug("TimeoutReconnectPolicy: propertyChange: disconnectTime="+disconnectTime+" reconnect period="+reconnectPeriod+" difference="+(time.CurrentTimeMillis - disconnectTime));
 						
-						Thread.VolatileWrite(ref disconnectTime, time.CurrentTimeMillis);
+						Volatile.Write(ref disconnectTime, time.CurrentTimeMillis);
 					}
 				}
 			}
@@ -2905,11 +2904,11 @@ namespace Almevex.Engine.Client.Internal {
 				set { this._interval = value; }
 			}
 
-			public InspectPollingThread(EngineClient enclosingInstance, int polling_interval) :
+			public InspectPollingThread(EngineClient enclosingInstance, int pollingInterval) :
 				base(enclosingInstance.ToString() + ".InspectPollingThread_" + Interlocked.Increment(ref enclosingInstance.inspectPollingThreadInstance)) {
 				this._enclosingInstance = enclosingInstance;
 				LOGGER.Debug("EngineClient$InspectPollingThread.<init> - this: {0}, EngineClient@{1}", GetHashCode(), enclosingInstance.GetHashCode());
-				_interval = polling_interval;
+				_interval = pollingInterval;
 				IsBackground = false;
 			}
 			
@@ -2960,11 +2959,11 @@ namespace Almevex.Engine.Client.Internal {
 				set { _interval = value; }
 			}
 
-			public StatusPollingThread(EngineClient enclosingInstance, int polling_interval) :
+			public StatusPollingThread(EngineClient enclosingInstance, int pollingInterval) :
 				base(enclosingInstance.ToString() + ".StatusPollingThread_" + Interlocked.Increment(ref enclosingInstance.statusPollingThreadInstance)) {
 				this._enclosingInstance = enclosingInstance;
 				LOGGER.Debug("EngineClient_StatusPollingThread.<init> - this: {0}, EngineClient@{1}", GetHashCode(), enclosingInstance.GetHashCode());
-				_interval = polling_interval;
+				_interval = pollingInterval;
 				IsBackground = false;
 			}
 			
@@ -3480,7 +3479,7 @@ namespace Almevex.Engine.Client.Internal {
 				 */
 				public override void SendEvents(Almevex.Event.Event[] events) {
 					if(EngineClient.LOGGER.DebugEnabled()) {
-						EngineClient.LOGGER.Debug("EngineClient$Consumer$ConsumerEventConsumer.SendEvents() - Received event batch [timestamp = " + (DateTime.Now.Ticks - 621355968000000000L) / 10000 + "], consumerName = \"" + _enclosingInstance.Name + "\", channel(s)=\"" + channelsString + "\", number of events = " + events.Length);
+						EngineClient.LOGGER.Debug("EngineClient$Consumer$ConsumerEventConsumer.SendEvents() - Received event batch [timestamp = " + (DateTime.Now.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond + "], consumerName = \"" + _enclosingInstance.Name + "\", channel(s)=\"" + channelsString + "\", number of events = " + events.Length);
 					}
 
 					if (_enclosingInstance.async) {
