@@ -8,7 +8,7 @@ namespace Almevex.Event
 public class EventConsumer : IDisposable {
 	private HandleRef swigCPtr;
 	internal bool swigCMemOwn;
-	private List<Almevex.Engine.EngineManagement> engineMans;
+	private List<Almevex.Engine.EngineManagement> engineManagements;
 
 	internal EventConsumer(IntPtr cPtr, bool cMemoryOwn) {
 		swigCMemOwn = cMemoryOwn;
@@ -50,12 +50,12 @@ public class EventConsumer : IDisposable {
   }
 
   // Register the EngineManagement so it can be cleaned up when the connection is disconnected if it is not removed previously
-  internal virtual void RegisterEngineManagement(Almevex.Engine.EngineManagement manage) {
-    if (engineMans == null) {
-      engineMans = new System.Collections.Generic.List<Almevex.Engine.EngineManagement>();
+  internal virtual void RegisterEngineManagement(Almevex.Engine.EngineManagement engineManagement) {
+    if (engineManagements == null) {
+      engineManagements = new System.Collections.Generic.List<Almevex.Engine.EngineManagement>();
     }
-    if (!engineMans.Contains(manage)) {
-      engineMans.Add(manage);      
+    if (!engineManagements.Contains(engineManagement)) {
+      engineManagements.Add(engineManagement);      
     }
   }
 
@@ -64,11 +64,11 @@ public class EventConsumer : IDisposable {
     LOGGER.Debug("EventConsumer.UnregisterConsumer " + this);
     lock(this) {
       //Unregister from all the engine managements
-      if(engineMans != null) {
-        foreach(Almevex.Engine.EngineManagement manage in engineMans) {
-          manage.UnregisterEventConsumer(this);
+      if(engineManagements != null) {
+        foreach(Almevex.Engine.EngineManagement engineManagement in engineManagements) {
+          engineManagement.UnregisterEventConsumer(this);
         }
-        engineMans.Clear();
+        engineManagements.Clear();
       }
       Dispose();
     }

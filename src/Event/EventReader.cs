@@ -66,7 +66,7 @@ namespace Almevex.Event
         /// <exception cref="ParserRuntimeException">if a parse failure occurs</exception>
         public virtual ICollection<Event> GetNextEvents(out long timestampHolder, out bool finishedHolder)
         {
-            List<Event> v = new List<Event>();
+            List<Event> events = new List<Event>();
             timestampHolder = long.MinValue;
             finishedHolder = false;
 
@@ -77,7 +77,7 @@ namespace Almevex.Event
                     _line = _bufferedReader.ReadLine();
                     if (_line == null)
                     {
-                        finishedHolder= (v.Count==0);
+                        finishedHolder= (events.Count==0);
                     }
                 	else
                 	{
@@ -86,7 +86,7 @@ namespace Almevex.Event
                 }
                 catch (IOException)
                 {
-                    finishedHolder = (v.Count == 0);
+                    finishedHolder = (events.Count == 0);
                     _line = null;
                 }
                 _first = true;
@@ -102,7 +102,7 @@ namespace Almevex.Event
                         _line = _bufferedReader.ReadLine();
                         if (_line == null)
                         {
-                            finishedHolder = (v.Count==0);
+                            finishedHolder = (events.Count==0);
                         }
                         else
                         {
@@ -128,7 +128,7 @@ namespace Almevex.Event
                             _line = _bufferedReader.ReadLine();
                             if (_line == null)
                             {
-                                finishedHolder = (v.Count==0);
+                                finishedHolder = (events.Count==0);
                             }
                         	else
                         	{
@@ -137,7 +137,7 @@ namespace Almevex.Event
                         }
                         catch (IOException)
                         {
-                            finishedHolder = (v.Count==0);
+                            finishedHolder = (events.Count==0);
                             _line = null;
                         }
                         if (_line == null || _line.Length == 0 || _line[0] == '#')
@@ -147,7 +147,7 @@ namespace Almevex.Event
                         else if (_line.StartsWith("BATCH") && 
                             (_line.Length == 5 || Char.IsWhiteSpace(_line[5])))
                         {
-                            return v;
+                            return events;
                         }
                         else
                         {
@@ -156,7 +156,7 @@ namespace Almevex.Event
                             {
                                 continue;
                             }
-                            v.Add(new Event(_line));
+                            events.Add(new Event(_line));
                         }
                     } while (_line != null);
                 }
@@ -168,13 +168,12 @@ namespace Almevex.Event
                         continue;
                     }
                     _first = false;
-                    var event1 = new Event(_line);
-                	v.Add(event1);
-                    return v;
+                    events.Add(new Event(_line));
+                    return events;
                 }
             } while (_line != null);
 
-            return v;
+            return events;
         }
 
         /// <summary>
@@ -204,7 +203,7 @@ namespace Almevex.Event
             {
                 var commented = false;
                 var strLiteral = false;
-                var line = (String)null;
+                String line = null;
                 var strippedLine = new System.Text.StringBuilder();
 
                 while ((strippedLine.Length == 0) || commented)

@@ -48,13 +48,13 @@ namespace Almevex.Event.Parser
             AnyFieldValue anyfieldvalue = (AnyFieldValue)value;
             // wrap in whitespace in here to preserve a valid format in case of the emptiness of the string we're appending to
             // AnyFieldValue is immutable, so no need to worry about an infinite loop
-            Hashtable h;
+            Hashtable objs;
             if (cyclicRefs && anyfieldvalue.Value != null)
             {
-                h = fh.getSelfRefObjects() ;
-                if (h.ContainsKey(anyfieldvalue.Value))
+                objs = fh.GetSelfRefObjects();
+                if (objs.ContainsKey(anyfieldvalue.Value))
                 {
-                    return "@" + h[anyfieldvalue.Value];
+                    return "@" + objs[anyfieldvalue.Value];
                 }
             }
             StringBuilder strbuffer = new StringBuilder("any(");

@@ -73,18 +73,17 @@ namespace Almevex.Event.Parser
             if (dictCount == 0)
                 return "{}";
 
-            string t;
             StringBuilder result = new StringBuilder("{", dictCount * 20 * 2 + 2);
 
             Hashtable objs;
             if (cyclicRefs)
             {
-                objs = fh.getSelfRefObjects();
+                objs = fh.GetSelfRefObjects();
                 if (objs.ContainsKey(value))
                 {
                     return "@" + objs[value];
                 }
-                objs.Add(value, fh.rdIncSelfRefIndex());
+                objs.Add(value, fh.NextSelfRefIndex());
             }
 
             IEnumerator e = (value is IDictionary) ? ((IDictionary)value).GetEnumerator() : ((IEnumerable)value).GetEnumerator();
@@ -106,8 +105,7 @@ namespace Almevex.Event.Parser
                 result.Append(':');
                 result.Append(valueType.InternalFormat(kvp.Value, fh, cyclicRefs));
             }
-            t = result.Append("}").ToString();
-            return t;
+            return result.Append("}").ToString();
         }
 
         internal override void SetEventParser(EventParser eventParser, HashSet<FieldType> seenTypes)

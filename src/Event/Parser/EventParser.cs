@@ -150,7 +150,7 @@ namespace Almevex.Event.Parser
 
 				if (index != -1) 
 				{
-					return eventText.Substring(0, (index) - (0)).Trim();
+					return eventText.Substring(0, index).Trim();
 				}
 			}
 			return null;

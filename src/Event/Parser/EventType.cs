@@ -122,31 +122,31 @@ namespace Almevex.Event.Parser
             Hashtable objs;
             if (cyclicRefs)
             {
-                objs = fh.getSelfRefObjects();
+                objs = fh.GetSelfRefObjects();
                 if (value != null)
                 {
                     if (objs.ContainsKey(value))
                     {
                         return "@" + objs[value];
                     }
-                    objs.Add(value, fh.rdIncSelfRefIndex());
+                    objs.Add(value, fh.NextSelfRefIndex());
                 }
                 else
                 {
-                    fh.rdIncSelfRefIndex();
+                    fh.NextSelfRefIndex();
                 }
             }
 
             StringBuilder result = new StringBuilder(name);
             result.Append("(");
             Event typedEvent = value is Event ? (Event)value : null;
-            Field ef = null;
-            object ev;
+            Field field = null;
+            object fieldValue;
             foreach (DictionaryEntry fieldEntry in fieldMap)
             {
-                ef = (Field)fieldEntry.Value;
-                ev = (typedEvent != null) ? typedEvent.GetField(ef.Name) : null;  
-                result.Append(ef.Type.InternalFormat(ev, fh, cyclicRefs));
+                field = (Field)fieldEntry.Value;
+                fieldValue = (typedEvent != null) ? typedEvent.GetField(field.Name) : null;  
+                result.Append(field.Type.InternalFormat(fieldValue, fh, cyclicRefs));
                 result.Append(",");
             }
             if (fieldMap.Count > 0)
@@ -205,7 +205,7 @@ namespace Almevex.Event.Parser
                     throw new ParserRuntimeException("Event Type " + name + ": Could not find first (");
                 }
 
-                String typeStr = (parseStr.Substring(0, (i) - (0))).Trim();
+                String typeStr = parseStr.Substring(0, i).Trim();
                 if (!typeStr.Equals(name))
                 {
                     throw new ParserRuntimeException("Event Type " + name + ": Incorrect type name \"" + typeStr + "\"");
@@ -216,7 +216,6 @@ namespace Almevex.Event.Parser
                 while (i < n && char.IsWhiteSpace(parseStr[i]))
                     i++;
                 FieldType fieldType;
-                string tmpStr;
                 foreach (DictionaryEntry fieldEntry in fieldMap)
                 {
                     if (!(i < parseStr.Length))
@@ -224,9 +223,7 @@ namespace Almevex.Event.Parser
                         throw new ParserRuntimeException("Failed parsing - unexpected end of event string: \"" + parseStr + "\"");
                     }
                     fieldType = ((Field)fieldEntry.Value).Type;
-                    tmpStr = parseStr.Substring(i);
-
-                    token = NextToken(tmpStr, fieldType);
+                    token = NextToken(parseStr.Substring(i), fieldType);
                     typedEvent.SetField(((Field)fieldEntry.Value).Name, fieldType.ParseObject(token, alreadyVisitedObjects));
                     i = i + token.Length;
                     while (i < n && char.IsWhiteSpace(parseStr[i]))

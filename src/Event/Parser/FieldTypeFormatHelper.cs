@@ -11,12 +11,12 @@ namespace Almevex.Event.Parser
 			selfRefIndex = 0;
         }
 
-        public int rdIncSelfRefIndex()
+        public int NextSelfRefIndex()
 		{
 			return selfRefIndex++;
 		}
 
-        public Hashtable getSelfRefObjects()
+        public Hashtable GetSelfRefObjects()
 		{
 			return selfRefObjects;
 		}

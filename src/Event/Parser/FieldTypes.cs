@@ -257,12 +257,12 @@ namespace Almevex.Event.Parser
 				{
 					throw new ParserRuntimeException("LocationFieldType: invalid location format - missing parenthesis in '" + value + "'");
 				}
-				string[] tmp = str.Substring(1, (str.Length - 1) - (1)).Split(',');
-				if (tmp.Length != 4)
+				string[] coordinates = str.Substring(1, str.Length - 2).Split(',');
+				if (coordinates.Length != 4)
 				{
 					throw new ParserRuntimeException("LocationFieldType: invalid location format - incorrect number of items in '" + value + "'");
 				}
-				return new LocationType(Double.Parse(tmp[0], System.Globalization.CultureInfo.InvariantCulture), Double.Parse(tmp[1], System.Globalization.CultureInfo.InvariantCulture), Double.Parse(tmp[2], System.Globalization.CultureInfo.InvariantCulture), Double.Parse(tmp[3], System.Globalization.CultureInfo.InvariantCulture));
+				return new LocationType(Double.Parse(coordinates[0], System.Globalization.CultureInfo.InvariantCulture), Double.Parse(coordinates[1], System.Globalization.CultureInfo.InvariantCulture), Double.Parse(coordinates[2], System.Globalization.CultureInfo.InvariantCulture), Double.Parse(coordinates[3], System.Globalization.CultureInfo.InvariantCulture));
 			}
 			catch (FormatException)
 			{

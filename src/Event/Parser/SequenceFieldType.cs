@@ -47,12 +47,12 @@ namespace Almevex.Event.Parser
                 return "[]";
             if (cyclicRefs)
             {
-                Hashtable objs = fh.getSelfRefObjects();
+                Hashtable objs = fh.GetSelfRefObjects();
                 if (objs.ContainsKey(value))
                 {
                     return "@" + objs[value];
                 }
-                objs.Add(value, fh.rdIncSelfRefIndex());
+                objs.Add(value, fh.NextSelfRefIndex());
             }
             StringBuilder result = new StringBuilder("[");
             bool first = true;
