@@ -18,7 +18,7 @@ namespace Almevex.Event.Parser
         /// <exception cref="System.OverflowException">If the value was outside the range of double</exception>
 		public DecimalFieldValue(String value)
 		{
-			String val = value.ToString(NumberFormatInfo.InvariantInfo);
+			String val = value;
 
 			this.bIsNaN = false; 
 			this.bIsInfinity = false;
@@ -34,9 +34,9 @@ namespace Almevex.Event.Parser
 
 			try
 			{
-				decimal ddecimalRep = decimal.Parse(val, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent,  NumberFormatInfo.InvariantInfo);
-				decimalRep = ddecimalRep;
-				 floatRep = decimal.ToDouble(ddecimalRep);
+				decimal parsed = decimal.Parse(val, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent,  NumberFormatInfo.InvariantInfo);
+				decimalRep = parsed;
+				 floatRep = decimal.ToDouble(parsed);
 			}
 			catch (FormatException ) 
 			{
@@ -46,9 +46,9 @@ namespace Almevex.Event.Parser
 			{
 				decimalRep = null;
 			}
-			catch (ArgumentNullException n) 
+			catch (ArgumentNullException) 
 			{
-				throw n;
+				throw;
 			} 
 			if (decimalRep == null) 
 			{
@@ -56,7 +56,7 @@ namespace Almevex.Event.Parser
 				{
 					floatRep = Double.Parse(stringRep,NumberFormatInfo.InvariantInfo);
 				}
-				catch (FormatException fe) 
+				catch (FormatException) 
 				{
 					if (String.Compare(val, "nan", true) == 0) 
 					{
@@ -73,7 +73,7 @@ namespace Almevex.Event.Parser
 					} 
 					else 
 					{
-					    throw fe;
+					    throw;
 					}   
 				} 
 				catch (OverflowException) 
