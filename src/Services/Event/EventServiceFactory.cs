@@ -1,7 +1,6 @@
 using System;
 using Almevex.Engine.Client;
 using Almevex.Util;
-using Almevex.Services.Event;
 
 namespace Almevex.Services.Event{
 

@@ -16,20 +16,20 @@ namespace Almevex.Services.Event.Internal
 		/**
 		 * Adds the event listener.
 		 * 
-		 * @param el the el
+		 * @param listener the event listener
 		 */
-		public virtual void  AddEventListener(IEventListener el) {
+		public virtual void  AddEventListener(IEventListener listener) {
 			lock (this) {
-				AddEventListener(ALL, el);
+				AddEventListener(ALL, listener);
 			}
 		}
 
 		/**
 		 * Adds the event listener.
 		 * 
-		 * @param el the el
+		 * @param listener the event listener
 		 */
-		public virtual void  AddEventListener(System.String eventName, IEventListener el) {
+		public virtual void  AddEventListener(System.String eventName, IEventListener listener) {
 			List<IEventListener> list;
 			lock (this) {
 				list = _registrations[eventName];
@@ -38,32 +38,32 @@ namespace Almevex.Services.Event.Internal
 					_registrations[eventName] = list;
 				}
 
-				list.Add(el);
+				list.Add(listener);
 			}
 		}
 		/**
 		 * Removes the listener.
 		 * 
-		 * @param el the el
+		 * @param listener the event listener
 		 */
-		public virtual void  RemoveEventListener(IEventListener el) {
+		public virtual void  RemoveEventListener(IEventListener listener) {
 			lock (this) {
-				RemoveEventListener(ALL, el);
+				RemoveEventListener(ALL, listener);
 			}
 		}
 
 		/**
 		 * Removes the listener.
 		 * 
-		 * @param el the el
+		 * @param listener the event listener
 		 */
-		public virtual void  RemoveEventListener(String eventName, IEventListener el) {
+		public virtual void  RemoveEventListener(String eventName, IEventListener listener) {
 			lock (this) {
 				Boolean removed = false;
 				List<IEventListener> list = _registrations[eventName];
 				if (list != null) {
-					removed = list.Contains(el);
-					list.Remove(el);
+					removed = list.Contains(listener);
+					list.Remove(listener);
 				}
 
 				if (!removed && LOGGER.DebugEnabled()) {
@@ -74,13 +74,13 @@ namespace Almevex.Services.Event.Internal
 		/**
 		 * Contains listener.
 		 * 
-		 * @param el the el
+		 * @param listener the event listener
 		 * 
 		 * @return true, if successful
 		 */
-		public virtual Boolean ContainsEventListener(IEventListener el) {
+		public virtual Boolean ContainsEventListener(IEventListener listener) {
 			lock (this) {
-				return ContainsEventListener(ALL, el);
+				return ContainsEventListener(ALL, listener);
 			}
 		}
 
@@ -89,16 +89,16 @@ namespace Almevex.Services.Event.Internal
 		 * been registered with support for the specified named event.
 		 * 
 		 * @param eventName The event name
-		 * @param el the event listener to query
+		 * @param listener the event listener to query
 		 * @return true, iff there exist a previous registration by 
-		 * <code>el</code> for the object of interest
+		 * <code>listener</code> for the object of interest
 		 */
-		public virtual Boolean ContainsEventListener(String eventName, IEventListener el) {
+		public virtual Boolean ContainsEventListener(String eventName, IEventListener listener) {
 			lock (this) {
 				Boolean listenerFound = false;
 				List<IEventListener> list = _registrations[eventName];
 				if (list != null) {
-					listenerFound = list.Contains(el);
+					listenerFound = list.Contains(listener);
 				}
 
 				if (!listenerFound && LOGGER.DebugEnabled()) {

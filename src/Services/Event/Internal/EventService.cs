@@ -47,7 +47,7 @@ namespace Almevex.Services.Event.Internal
 		{
 			get
 			{
-				return (_messagingClient is ICorrelatorManagement) ? (ICorrelatorManagement)_messagingClient : null;
+				return _messagingClient as ICorrelatorManagement;
 			}
 		}
 
@@ -175,9 +175,9 @@ namespace Almevex.Services.Event.Internal
 		{
 			if (destroyed)
 			{
-				string @string = "This EventService has already been shutdown and cannot be used.";
-				LOGGER.Warn("EventService.AddChannel() - " + @string);
-				throw new EngineException(@string);
+				string message = "This EventService has already been shutdown and cannot be used.";
+				LOGGER.Warn("EventService.AddChannel() - " + message);
+				throw new EngineException(message);
 			}
 			
 			if (channelNames == null)
@@ -237,9 +237,9 @@ namespace Almevex.Services.Event.Internal
 		{
 			if (destroyed)
 			{
-				string @string = "This EventService has already been shutdown and cannot be used.";
-				LOGGER.Warn("EventService.GetChannel() - " + @string);
-				throw new EngineException(@string);
+				string message = "This EventService has already been shutdown and cannot be used.";
+				LOGGER.Warn("EventService.GetChannel() - " + message);
+				throw new EngineException(message);
 			}
 
             if (channelNames == null)
@@ -274,9 +274,9 @@ namespace Almevex.Services.Event.Internal
 		{
 			if (destroyed)
 			{
-				string @string = "This EventService has already been shutdown and cannot be used.";
-				LOGGER.Warn("EventService.RemoveChannel() - " + @string);
-				throw new EngineException(@string);
+				string message = "This EventService has already been shutdown and cannot be used.";
+				LOGGER.Warn("EventService.RemoveChannel() - " + message);
+				throw new EngineException(message);
 			}
 
             if (channelNames == null)
@@ -313,9 +313,9 @@ namespace Almevex.Services.Event.Internal
 		{
 			if (destroyed)
 			{
-				string @string = "This EventService has already been shutdown and cannot be used.";
-				LOGGER.Warn("EventService.SendEvent() - " + @string);
-				throw new EngineException(@string);
+				string message = "This EventService has already been shutdown and cannot be used.";
+				LOGGER.Warn("EventService.SendEvent() - " + message);
+				throw new EngineException(message);
 			}
 
             if (LOGGER.DebugEnabled())
@@ -359,9 +359,9 @@ namespace Almevex.Services.Event.Internal
 				if (mc != null)
 					mc.Dispose();
 			}
-			catch (Exception t)
+			catch (Exception ex)
 			{
-				LOGGER.WarnWithDebugStackTrace("EventService.Dispose() - Exception while disposing messagingClient: ", t);
+				LOGGER.WarnWithDebugStackTrace("EventService.Dispose() - Exception while disposing messagingClient: ", ex);
 			}
 			
 			LOGGER.Debug("EventService.Dispose() - done.");
@@ -386,12 +386,12 @@ namespace Almevex.Services.Event.Internal
 			} 
 			else 
 			{
-				Dictionary<string,bool>  token = new Dictionary<string,bool>();
+				Dictionary<string,bool>  tokens = new Dictionary<string,bool>();
 				foreach (string tokenItem in arrayOfTokens)
-					if (tokenItem.Length > 0) token[tokenItem] = false;
+					if (tokenItem.Length > 0) tokens[tokenItem] = false;
 				
-				List<String> sortedTokens = new List<String>(token.Count);
-				foreach (String tokenString in token.Keys)
+				List<String> sortedTokens = new List<String>(tokens.Count);
+				foreach (String tokenString in tokens.Keys)
 					sortedTokens.Add(tokenString);
 				sortedTokens.Sort();
 				resultTokens = sortedTokens.ToArray();

@@ -391,11 +391,11 @@ namespace Almevex.Services.Event.Internal {
                 _destroyed = false;
                 _eventListeners = new EventListenerManager();
                 _lateResponseListener = null;
-                _configEnforceResponseSequencing = true;
-                _configDefaultRequestResponseTimeout = 3000;
+                _configEnforceResponseSequencing = EventServiceChannelConstants.DefaultEnforceResponseSequencing;
+                _configDefaultRequestResponseTimeout = EventServiceChannelConstants.DefaultRequestResponseTimeoutMs;
                 _eventsReady = new AutoResetEvent(false);
                 _configInboundEventQueueSoftReferencePrefixes = (List<string>)EventServiceChannelConstants.DefaultInboundEventQueueSoftReferencePrefixes;
-                _configMessageIdFieldName = "messageId";
+                _configMessageIdFieldName = EventServiceChannelConstants.DefaultMessageIdFieldName;
                 _consumerName = service + ".channel" + _instanceId; // unique name for the consumer
 
                 // create the consumer on the backend - handles calling back to eventsReady when events new incoming.
@@ -449,11 +449,11 @@ namespace Almevex.Services.Event.Internal {
                     {
                         s = new StringBuilder();
                         s.Append("[");
-                        foreach (string objStr in _channelConfig.Keys)
+                        foreach (string key in _channelConfig.Keys)
                         {
                             if (s.Length > 1)
                                 s.Append(", ");
-                            s.Append("\"").Append(objStr).Append("\"");
+                            s.Append("\"").Append(key).Append("\"");
                         }
                         s.Append("]");
                         LOGGER.Debug("EventServiceChannel.readConfig() - Configuration keys: " + s.ToString());
@@ -461,7 +461,7 @@ namespace Almevex.Services.Event.Internal {
                 }
 
                 // read "enforceResponseSequencing" setting
-                o = _channelConfig["enforceResponseSequencing"];
+                o = _channelConfig[EventServiceChannelConstants.ConfigEnforceResponseSequencing];
                 if (o != null && o is bool)
                 {
                     _configEnforceResponseSequencing = (bool)o;
@@ -472,14 +472,14 @@ namespace Almevex.Services.Event.Internal {
                 }
 
                 // read "defaultRequestResponseTimeout" setting
-                o = _channelConfig["defaultRequestResponseTimeout"];
-                long lo;
+                o = _channelConfig[EventServiceChannelConstants.ConfigRequestResponseTimeout];
+                long timeout;
                 if (o != null && o is long)
                 {
-                    lo = (long)o;
-                    if (0 < lo)
+                    timeout = (long)o;
+                    if (0 < timeout)
                     {
-                        _configDefaultRequestResponseTimeout = lo;
+                        _configDefaultRequestResponseTimeout = timeout;
                     }
                 }
                 if (LOGGER.InfoEnabled())
@@ -488,14 +488,14 @@ namespace Almevex.Services.Event.Internal {
                 }
 
                 // read "messageIdFieldName" setting
-                o = _channelConfig["messageIdFieldName"];
-                string ms;
+                o = _channelConfig[EventServiceChannelConstants.ConfigMessageIdFieldName];
+                string fieldName;
                 if (o != null && o is string)
                 {
-                    ms = (string)o;
-                    if (0 < (ms.Length))
+                    fieldName = (string)o;
+                    if (0 < fieldName.Length)
                     {
-                        _configMessageIdFieldName = ms;
+                        _configMessageIdFieldName = fieldName;
                     }
                 }
                 if (LOGGER.InfoEnabled())
@@ -504,7 +504,7 @@ namespace Almevex.Services.Event.Internal {
                 }
 
                 // read "inboundEventQueueSoftRefPrefixes" setting
-                o = _channelConfig["inboundEventQueueSoftReferencePrefixes"];
+                o = _channelConfig[EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes];
                 if (o != null && o is List<string>)
                 {
                     _configInboundEventQueueSoftReferencePrefixes = (List<string>)o;
@@ -518,7 +518,7 @@ namespace Almevex.Services.Event.Internal {
                     if(0 == _configInboundEventQueueSoftReferencePrefixes.Count) {
                         LOGGER.Warn("EventServiceChannel.readConfig() - configInboundEventQueueSoftReferencePrefixes. Empty set. Removing this configuration property.");
                         _configInboundEventQueueSoftReferencePrefixes = null;
-                        _channelConfig.Remove("inboundEventQueueSoftReferencePrefixes");
+                        _channelConfig.Remove(EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes);
                     }
                 }
                 if (LOGGER.InfoEnabled())
@@ -528,10 +528,10 @@ namespace Almevex.Services.Event.Internal {
 
                 // read RequestResponse timeout overwrite from system properties
                 long overrideRequestResponseTimeout;
-                if (null != System.Environment.GetEnvironmentVariable("OVERRIDE_REQUEST_RESPONSE_TIMEOUT"))
+                if (null != System.Environment.GetEnvironmentVariable(EventServiceChannelConstants.PropertyOverrideRequestResponseTimeout))
                 {
                     // try and register the timeout
-                    if (Int64.TryParse(System.Environment.GetEnvironmentVariable("OVERRIDE_REQUEST_RESPONSE_TIMEOUT"), out overrideRequestResponseTimeout))
+                    if (Int64.TryParse(System.Environment.GetEnvironmentVariable(EventServiceChannelConstants.PropertyOverrideRequestResponseTimeout), out overrideRequestResponseTimeout))
                     {
                         LOGGER.Warn("EventServiceChannel.readConfig() - PropertyOverrideRequestResponseTimeout defined.  configDefaultRequestResponseTimeout is now set to  : {0}(ms)", overrideRequestResponseTimeout);
                         _configDefaultRequestResponseTimeout = overrideRequestResponseTimeout;
@@ -824,19 +824,19 @@ namespace Almevex.Services.Event.Internal {
             protected EventListenerManager _eventListeners;
             
             public void AddEventListener(HandleEventCallback callback) {
-                AddEventListener((IEventListener)new HandleEventCallbackImpl(callback));
+                AddEventListener(new HandleEventCallbackImpl(callback));
             }
 
             public void AddEventListener(HandleEventCallback callback, EventType eventType) {
-                AddEventListener((IEventListener)new HandleEventCallbackImpl(callback), eventType);
+                AddEventListener(new HandleEventCallbackImpl(callback), eventType);
             }
 
             public void RemoveEventListener(HandleEventCallback callback) {
-                RemoveEventListener((IEventListener)new HandleEventCallbackImpl(callback));
+                RemoveEventListener(new HandleEventCallbackImpl(callback));
             }
 
             public void RemoveEventListener(HandleEventCallback callback, EventType eventType) {
-                RemoveEventListener((IEventListener)new HandleEventCallbackImpl(callback), eventType);
+                RemoveEventListener(new HandleEventCallbackImpl(callback), eventType);
             }
 
 

@@ -10,7 +10,7 @@ namespace Almevex.Services.Event.Internal
 
         private readonly Counter _messageCounter;
         private readonly long _timeoutPeriod;
-        private volatile bool _requestResponseIsHandlerDestroyed;
+        private volatile bool _isDestroyed;
 
         private readonly SafeDictionary<long, Synchronizer> _responsesAwaited = new SafeDictionary<long, Synchronizer>();
 
@@ -18,7 +18,7 @@ namespace Almevex.Services.Event.Internal
         {
             _messageCounter = Counter.Instance;
             _timeoutPeriod = timeoutPeriod;
-            _requestResponseIsHandlerDestroyed = false;
+            _isDestroyed = false;
         }
 
         public long RegisterRequest(long? messageId)
@@ -29,7 +29,7 @@ namespace Almevex.Services.Event.Internal
                     messageId = _messageCounter.NextValue();
 
                 // If destroyed then do not register a new request
-                if (_requestResponseIsHandlerDestroyed)
+                if (_isDestroyed)
                     return messageId.Value;
 
                 var responseHolder = new Synchronizer();
@@ -98,7 +98,7 @@ namespace Almevex.Services.Event.Internal
                 _responsesAwaited.Remove(messageId);
 
                 // If handler was destroyed then just dont return anything
-                if (_requestResponseIsHandlerDestroyed)
+                if (_isDestroyed)
                     return null;
 
                 logger.Warn("EventService timed out waiting for response with messageId " + messageId + ": " + e.Message);
@@ -113,7 +113,7 @@ namespace Almevex.Services.Event.Internal
         {
             logger.Info("RequestResponseHandler.Destroy() - called.");
 
-            _requestResponseIsHandlerDestroyed = true;
+            _isDestroyed = true;
 
             List<long> tempMessageIdList;
             lock (_responsesAwaited)
