@@ -21,7 +21,7 @@ namespace Almevex.Services.Scenario
 		/// <returns>The corresponding ParameterType.
 		/// <exception cref="ArgumentException"> when conversion fails due to unknown type or null input.</exception></returns>
 		[System.Obsolete("This method is not intended for public use, and will be removed in a future release.")]
-		public static Almevex.Services.Scenario.ParameterType FromScenarioType(string value)
+		public static ParameterType FromScenarioType(string value)
 		{
 			switch (value)
 			{
@@ -50,7 +50,7 @@ namespace Almevex.Services.Scenario
 		/// <returns>The corresponding scenario inspector type.
 		/// <exception cref="ArgumentException"> when conversion fails due to unknown type or null input.</exception></returns>
 		[System.Obsolete("This method is not intended for public use, and will be removed in a future release.")]
-		public static string ToScenarioType(Almevex.Services.Scenario.ParameterType value)
+		public static string ToScenarioType(ParameterType value)
 		{
 			switch (value)
 			{
@@ -77,7 +77,7 @@ namespace Almevex.Services.Scenario
 		/// <param name="value">The input ParameterType. Must not be null.</param>
 		/// <returns>The corresponding Monitorscript type.
 		/// <exception cref="ArgumentException"> when conversion fails due to unknown type or null input.</exception></returns>
-		public static string ToMonitorScriptType(Almevex.Services.Scenario.ParameterType value)
+		public static string ToMonitorScriptType(ParameterType value)
 		{
 			return ToMonitorScriptFieldType(value).Name;
 		}
@@ -88,7 +88,7 @@ namespace Almevex.Services.Scenario
 		/// <param name="value">The input ParameterType. Must not be null.</param>
 		/// <returns>The corresponding monitorscript FieldType.
 		/// <exception cref="ArgumentException"> when conversion fails due to unknown type or null input.</exception></returns>
-		public static FieldType ToMonitorScriptFieldType(this Almevex.Services.Scenario.ParameterType value)
+		public static FieldType ToMonitorScriptFieldType(this ParameterType value)
 		{
 			switch (value)
 			{
@@ -118,7 +118,7 @@ namespace Almevex.Services.Scenario
 		/// <exception cref="ArgumentException"> when conversion fails due to unknown type or null input.</exception>
 		/// <exception cref="FormatException"> when conversion fails for a specific ParameterType (i.e. See ParameterType.CanConvertString().</exception></returns>
 		[System.Obsolete("This method is not intended for public use, and will be removed in a future release.")]
-		public static object ConvertString(string value, Almevex.Services.Scenario.ParameterType parameterType)
+		public static object ConvertString(string value, ParameterType parameterType)
 		{
 			return ScenarioDefinition.eplStringToValue(value, parameterType);
 		}
@@ -131,7 +131,7 @@ namespace Almevex.Services.Scenario
 		/// <returns>true if the supplied string value can be converted forward into a CLR object, otherwise false.
 		/// <exception cref="ArgumentException"> when conversion fails due to unknown type or null input.</exception></returns>
 		[System.Obsolete("This method is not intended for public use, and will be removed in a future release.")]
-		public static bool CanConvertString(string value, Almevex.Services.Scenario.ParameterType parameterType)
+		public static bool CanConvertString(string value, ParameterType parameterType)
 		{
 			switch (parameterType)
 			{
@@ -142,7 +142,7 @@ namespace Almevex.Services.Scenario
 						BooleanFieldType.Type.Parse(value);
 						return true;
 					}
-					catch (ParserRuntimeException e)
+					catch (ParserRuntimeException)
 					{
 						LOGGER.Warn("CanConvertString() - parsing error when interpreting value as a " + parameterType + ". Supplied value: \"" + value + "\".");
 						return false;
@@ -156,7 +156,7 @@ namespace Almevex.Services.Scenario
 						FloatFieldType.Type.Parse(value);
 						return true;
 					}
-					catch (ParserRuntimeException e)
+					catch (ParserRuntimeException)
 					{
 						LOGGER.Warn("CanConvertString() - parsing error when interpreting value as a " + parameterType + ". Supplied value: \"" + value + "\".");
 						return false;
@@ -168,7 +168,7 @@ namespace Almevex.Services.Scenario
 						DecimalFieldType.Type.Parse(value);
 						return true;
 					}
-					catch (ParserRuntimeException e)
+					catch (ParserRuntimeException)
 					{
 						LOGGER.Warn("CanConvertString() - parsing error when interpreting value as a " + parameterType + ". Supplied value: \"" + value + "\".");
 						return false;
@@ -180,7 +180,7 @@ namespace Almevex.Services.Scenario
 						IntegerFieldType.Type.Parse(value);
 						return true;
 					}
-					catch (ParserRuntimeException e)
+					catch (ParserRuntimeException)
 					{
 						LOGGER.Warn("CanConvertString() - parsing error when interpreting value as a " + parameterType + ". Supplied value: \"" + value + "\".");
 						return false;

@@ -27,7 +27,7 @@ namespace Almevex.Services.Scenario
 		public static void SetScenarioInclusionFilter(Dictionary<string, object> properties, ICollection<string> scenarioInclusionFilter)
 		{
 			if (null == properties) {/* no-op */}
-			else properties["scenarioInclusionFilter"] = scenarioInclusionFilter;
+			else properties[ScenarioServiceConstants.ConfigScenarioInclusionFilter] = scenarioInclusionFilter;
 		}
 		/// <summary>
 		/// Sets the scenario exclusion filter. This is a collection of Strings which will exclude exposure of scenarios matching.
@@ -42,7 +42,7 @@ namespace Almevex.Services.Scenario
 		public static void SetScenarioExclusionFilter(Dictionary<string, object> properties, ICollection<string> scenarioExclusionFilter)
 		{
 			if (null == properties) { /* no-op */ }
-			else properties["scenarioExclusionFilter"] = scenarioExclusionFilter;
+			else properties[ScenarioServiceConstants.ConfigScenarioExclusionFilter] = scenarioExclusionFilter;
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Almevex.Services.Scenario
 		public static void SetStrongDataInboundEventQueue(Dictionary<string, object> properties, bool strong)
 		{
 			if (null == properties) { /* no-op */ }
-			else properties["strongDataInboundEventQueue"] = strong;
+			else properties[ScenarioServiceConstants.ConfigStrongDataInboundEventQueue] = strong;
 		}
 
 		/// <summary>
@@ -68,7 +68,7 @@ namespace Almevex.Services.Scenario
 		public static void SetUseRawDataChannel(Dictionary<string, object> properties, bool useRawData)
 		{
 			if (null == properties) { /* no-op */ }
-			else properties["useRawDataChannel"] = useRawData;
+			else properties[ScenarioServiceConstants.ConfigUseRawDataChannel] = useRawData;
 		}
 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace Almevex.Services.Scenario
 		public static void SetAckDataTimeout(Dictionary<string, object> properties, long timeout)
 		{
 			if (null == properties) { /* no-op */ }
-			else properties["ackDataTimeout"] = timeout;
+			else properties[ScenarioServiceConstants.ConfigAckDataTimeout] = timeout;
 		}
 
 		/// <summary>

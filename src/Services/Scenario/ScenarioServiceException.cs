@@ -1,4 +1,3 @@
-using Almevex.Services.Scenario;
 
 namespace Almevex.Services.Scenario {
 	/// <summary>

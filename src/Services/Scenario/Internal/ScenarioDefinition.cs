@@ -531,7 +531,7 @@ namespace Almevex.Services.Scenario.Internal
                 reqInstsEvent = new Event(Constants.EVENTTYPE_REQUEST_INSTANCES_ON_CHANNEL_BY_USER);
                 try
                 {
-                    reqInstsEvent.SetField("owner", _scenarioService.ConfigUserFilter);
+                    reqInstsEvent.SetField(Constants.FIELDNAME_OWNER, _scenarioService.ConfigUserFilter);
                 }
                 catch (Exception ex)
                 {
@@ -547,9 +547,9 @@ namespace Almevex.Services.Scenario.Internal
 
             try
             {
-                reqInstsEvent.SetField("scenarioId", _scenarioId);
-                reqInstsEvent.SetField("messageId", messageId);
-                reqInstsEvent.SetField("channel", requestInstancesPrivateChannelName);
+                reqInstsEvent.SetField(Constants.FIELDNAME_SCENARIO_ID, _scenarioId);
+                reqInstsEvent.SetField(Constants.FIELDNAME_MESSAGE_ID, messageId);
+                reqInstsEvent.SetField(Constants.FIELDNAME_CHANNEL, requestInstancesPrivateChannelName);
             }
             catch (Exception ex)
             {
@@ -773,9 +773,9 @@ namespace Almevex.Services.Scenario.Internal
             long msgId = ScenarioService.NextMessageId();
             try
             {
-                e.SetField("scenarioId", _scenarioId);
-                e.SetField("messageId", msgId);
-                e.SetField("owner", owner);
+                e.SetField(Constants.FIELDNAME_SCENARIO_ID, _scenarioId);
+                e.SetField(Constants.FIELDNAME_MESSAGE_ID, msgId);
+                e.SetField(Constants.FIELDNAME_OWNER, owner);
                 List<String> tmpInputValues = new List<String>(_inputNames.Count);
                 for (int i = 0; i < _inputNames.Count; ++i)
                 {
@@ -801,7 +801,7 @@ namespace Almevex.Services.Scenario.Internal
                         tmpInputValues.Add(valueToEplString(value, type));
                     }
                 }
-                e.SetField("inputFieldValues", tmpInputValues);
+                e.SetField(Constants.FIELDNAME_INPUT_FIELD_VALUES, tmpInputValues);
             }
             catch (Exception ex)
             {
@@ -829,7 +829,7 @@ namespace Almevex.Services.Scenario.Internal
                 bool success;
                 try
                 {
-                    success = (bool)replyEvent.GetField("success");
+                    success = (bool)replyEvent.GetField(Constants.FIELDNAME_SUCCESS);
                 }
                 catch (Exception ex)
                 {
@@ -844,7 +844,7 @@ namespace Almevex.Services.Scenario.Internal
                     long instanceId;
                     try
                     {
-                        instanceId = (long)replyEvent.GetField("scenarioInstanceId");
+                        instanceId = (long)replyEvent.GetField(Constants.FIELDNAME_SCENARIO_INSTANCE_ID);
                     }
                     catch (Exception ex)
                     {
@@ -944,9 +944,9 @@ namespace Almevex.Services.Scenario.Internal
 
             try
             {
-                e.SetField("scenarioId", _scenarioId);
-                e.SetField("messageId", msgId);
-                e.SetField("scenarioInstanceId", instance.Id);
+                e.SetField(Constants.FIELDNAME_SCENARIO_ID, _scenarioId);
+                e.SetField(Constants.FIELDNAME_MESSAGE_ID, msgId);
+                e.SetField(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, instance.Id);
                 List<String> tmpInputValues = new List<String>();
                 for (int i = 0; i < _inputNames.Count; ++i)
                 {
@@ -969,7 +969,7 @@ namespace Almevex.Services.Scenario.Internal
                         tmpInputValues.Add(valueToEplString(instance.GetValue(key), type));
                     }
                 }
-                e.SetField("inputFieldValues", tmpInputValues);
+                e.SetField(Constants.FIELDNAME_INPUT_FIELD_VALUES, tmpInputValues);
             }
             catch (Exception ex)
             {
@@ -1003,7 +1003,7 @@ namespace Almevex.Services.Scenario.Internal
                 bool success;
                 try
                 {
-                    success = (bool)replyEvent.GetField("success");
+                    success = (bool)replyEvent.GetField(Constants.FIELDNAME_SUCCESS);
                 }
                 catch (Exception ex)
                 {
@@ -1065,9 +1065,9 @@ namespace Almevex.Services.Scenario.Internal
             long msgId = ScenarioService.NextMessageId();
             try
             {
-                e.SetField("scenarioId", _scenarioId);
-                e.SetField("messageId", msgId);
-                e.SetField("scenarioInstanceId", instance.Id);
+                e.SetField(Constants.FIELDNAME_SCENARIO_ID, _scenarioId);
+                e.SetField(Constants.FIELDNAME_MESSAGE_ID, msgId);
+                e.SetField(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, instance.Id);
             }
             catch (Exception ex)
             {
@@ -1099,7 +1099,7 @@ namespace Almevex.Services.Scenario.Internal
                 bool success;
                 try
                 {
-                    success = (bool)replyEvent.GetField("success");
+                    success = (bool)replyEvent.GetField(Constants.FIELDNAME_SUCCESS);
                 }
                 catch (Exception ex)
                 {
@@ -1135,7 +1135,7 @@ namespace Almevex.Services.Scenario.Internal
         private void handle_instanceDied(Event evt)
         {
             _processingThread = Thread.CurrentThread;
-            long instanceId = ScenarioService.GetField<long>("scenarioInstanceId", evt);
+            long instanceId = ScenarioService.GetField<long>(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, evt);
             if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceDied() - called with instanceId = " + instanceId); }
             // the map returns null if the value is not stored
             ScenarioInstance instance = _instances[instanceId];
@@ -1156,7 +1156,7 @@ namespace Almevex.Services.Scenario.Internal
         private void handle_instanceStateChange(Event evt)
         {
             _processingThread = Thread.CurrentThread;
-            long instanceId = ScenarioService.GetField<long>("scenarioInstanceId", evt);
+            long instanceId = ScenarioService.GetField<long>(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, evt);
             if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceStateChange() called with instanceId = " + instanceId); }
             // the map returns null if the value is not stored
             ScenarioInstance instance = _instances[instanceId];
@@ -1166,7 +1166,7 @@ namespace Almevex.Services.Scenario.Internal
             }
             else
             {
-                String state = (String)(evt.GetField("state"));
+                String state = (String)evt.GetField(Constants.FIELDNAME_STATE);
                 instance.State = InstanceStateHelper.Parse(state);
                 // if we have listeners on the def, fire new state
                 propertyChangeSupport.FireChange("Almevex.Services.Scenario.IScenarioDefinition.InstanceStateChanged", null, instance);
@@ -1180,11 +1180,11 @@ namespace Almevex.Services.Scenario.Internal
             AckResponseSynchroniser synchroniser = null;
             try
             {
-                long instanceId = ScenarioService.GetField<long>("scenarioInstanceId", evt);
+                long instanceId = ScenarioService.GetField<long>(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, evt);
                 Monitor.Enter(_instances);
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceCreated() - Event: " + evt); }
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceCreated(" + _scenarioId + ") called with instanceId = " + instanceId); }
-                long messageId = ScenarioService.GetField<long>("messageId", evt);
+                long messageId = ScenarioService.GetField<long>(Constants.FIELDNAME_MESSAGE_ID, evt);
                 synchroniser = _responseWaiters[messageId];
                 ScenarioInstance instance = null;
                 bool newInstance = false;
@@ -1192,7 +1192,7 @@ namespace Almevex.Services.Scenario.Internal
                 {
                     if (!_instances.ContainsKey(instanceId))
                     {
-                        String itemOwner = ScenarioService.GetField<String>("owner", evt);
+                        String itemOwner = ScenarioService.GetField<String>(Constants.FIELDNAME_OWNER, evt);
                         Dictionary<String, Object> fieldVals = new Dictionary<String, Object>();
                         try
                         {
@@ -1215,7 +1215,7 @@ namespace Almevex.Services.Scenario.Internal
                             return;
                         }
 
-                        String state = ScenarioService.GetField<String>("state", evt);
+                        String state = ScenarioService.GetField<String>(Constants.FIELDNAME_STATE, evt);
                         InstanceState instanceState;
                         try
                         {
@@ -1284,7 +1284,7 @@ namespace Almevex.Services.Scenario.Internal
             _processingThread = Thread.CurrentThread;
             try
             {
-                long instanceId = ScenarioService.GetField<long>("scenarioInstanceId", evt);
+                long instanceId = ScenarioService.GetField<long>(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, evt);
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceEdited() - called with instanceId = " + instanceId); }
                 // the map returns null if the value is not stored
                 ScenarioInstance instance = _instances[instanceId];
@@ -1313,7 +1313,7 @@ namespace Almevex.Services.Scenario.Internal
             }
             finally
             {
-                long msgId = ScenarioService.GetField<long>("messageId", evt);
+                long msgId = ScenarioService.GetField<long>(Constants.FIELDNAME_MESSAGE_ID, evt);
                 AckResponseSynchroniser synchroniser = (AckResponseSynchroniser)_responseWaiters[msgId];
                 if ((null != synchroniser))
                 {
@@ -1331,7 +1331,7 @@ namespace Almevex.Services.Scenario.Internal
             ScenarioInstance instance;
             try
             {
-                instanceId = ScenarioService.GetField<long>("scenarioInstanceId", evt);
+                instanceId = ScenarioService.GetField<long>(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, evt);
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceDeleted() - called with instanceId = " + instanceId); }
                 instance = null;
                 lock (_instances)
@@ -1354,7 +1354,7 @@ namespace Almevex.Services.Scenario.Internal
             }
             finally
             {
-                long msgId = ScenarioService.GetField<long>("messageId", evt);
+                long msgId = ScenarioService.GetField<long>(Constants.FIELDNAME_MESSAGE_ID, evt);
                 AckResponseSynchroniser synchroniser = (AckResponseSynchroniser)_responseWaiters[msgId];
                 if ((null != synchroniser))
                 {
@@ -1371,7 +1371,7 @@ namespace Almevex.Services.Scenario.Internal
             long instanceId;
             try
             {
-                instanceId = (long)evt.GetField("scenarioInstanceId");
+                instanceId = (long)evt.GetField(Constants.FIELDNAME_SCENARIO_INSTANCE_ID);
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceUpdated() - (id=\"" + _scenarioId + "\") called with instanceId = " + instanceId); }
             }
             catch (ParserRuntimeException ex)
@@ -1400,7 +1400,7 @@ namespace Almevex.Services.Scenario.Internal
                     return;
                 }
 
-                double timestampSec = (double)evt.GetField("timeStamp");
+                double timestampSec = (double)evt.GetField(Constants.FIELDNAME_TIMESTAMP);
                 instance.ApplyUpdates(updatedFieldValues, (long)(timestampSec * 1000));
 
                 propertyChangeSupport.FireChange("Almevex.Services.Scenario.IScenarioDefinition.InstanceUpdated", null, instance);
@@ -1414,7 +1414,7 @@ namespace Almevex.Services.Scenario.Internal
             IList newValues = null;
             try
             {
-                newValues = (IList)srcEvent.GetField("inputFieldValues");
+                newValues = (IList)srcEvent.GetField(Constants.FIELDNAME_INPUT_FIELD_VALUES);
             }
             catch (ParserRuntimeException)
             {
@@ -1440,7 +1440,7 @@ namespace Almevex.Services.Scenario.Internal
             IList newValues = null;
             try
             {
-                newValues = (IList)srcEvent.GetField("outputFieldValues");
+                newValues = (IList)srcEvent.GetField(Constants.FIELDNAME_OUTPUT_FIELD_VALUES);
             }
             catch (ParserRuntimeException)
             {
@@ -1466,17 +1466,17 @@ namespace Almevex.Services.Scenario.Internal
         private void defineControlEventTypes()
         {
             if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.defineEventTypes() - called"); }
-            _eventTypeReadyAck = new EventType(Constants.makeSpecificEventTypeName(this, "ReadyAck"), Constants.FIELDS_READY_ACK);
+            _eventTypeReadyAck = new EventType(Constants.makeSpecificEventTypeName(this, Constants.EVENTNAME_READY_ACK), Constants.FIELDS_READY_ACK);
             Field[] eventTypeInstalled = new Field[]{
-                    new Field("installationTime", FloatFieldType.Type),
-                    new Field("apiHash", StringFieldType.Type)
+                    new Field(Constants.FIELDNAME_INSTALLATION_TIME, FloatFieldType.Type),
+                    new Field(Constants.FIELDNAME_API_HASH, StringFieldType.Type)
             };
-            _eventTypeInstalled = new EventType(Constants.makeSpecificEventTypeName(this, "Installed"), eventTypeInstalled);
+            _eventTypeInstalled = new EventType(Constants.makeSpecificEventTypeName(this, Constants.EVENTNAME_INSTALLED), eventTypeInstalled);
             Field[] eventTypeWebInit = new Field[]{
-                    new Field("installed", _eventTypeInstalled),
-                    new Field("instances", new SequenceFieldType(Constants.EVENTTYPE_INSTANCE))
+                    new Field(Constants.FIELDNAME_INSTALLED, _eventTypeInstalled),
+                    new Field(Constants.FIELDNAME_INSTANCES, new SequenceFieldType(Constants.EVENTTYPE_INSTANCE))
             };
-            _eventTypeWebInit = new EventType(Constants.makeSpecificEventTypeName(this, "WebInit"), eventTypeWebInit);
+            _eventTypeWebInit = new EventType(Constants.makeSpecificEventTypeName(this, Constants.EVENTNAME_WEBINIT), eventTypeWebInit);
             controlEventServiceChannel.RegisterEventType(_eventTypeReadyAck);
             controlEventServiceChannel.RegisterEventType(_eventTypeInstalled);
             controlEventServiceChannel.RegisterEventType(_eventTypeWebInit);
@@ -1494,12 +1494,12 @@ namespace Almevex.Services.Scenario.Internal
                 new SafeDictionary<string, object>(_scenarioService.Config);
 
             // explicitly clear these settings for the control channel, since they're needed only for the data channel
-            controlChannelConfig["inboundEventQueueSoftReferencePrefixes"] = null;
-            controlChannelConfig["messageIdFieldName"] = null;
+            controlChannelConfig[EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes] = null;
+            controlChannelConfig[EventServiceChannelConstants.ConfigMessageIdFieldName] = null;
 
             if (LOGGER.DebugEnabled())
                 LOGGER.Debug("ScenarioDefinition.initControlChannel() - (id=\"" + _scenarioId + "\") creating control channel...");
-            controlChannelName = _scenarioId + ".Control";
+            controlChannelName = _scenarioId + Constants.CHANNELNAMESUFFIX_CONTROL;
             String[] channelNames = { controlChannelName };
             controlEventServiceChannel = _scenarioService.EventService.AddChannel(channelNames, controlChannelConfig);
 
@@ -1523,24 +1523,24 @@ namespace Almevex.Services.Scenario.Internal
             // either set up to use strong data listeners or the soft default
             if (_scenarioService.ConfigStrongDataInboundEventQueue)
             {
-                dataChannelConfig["inboundEventQueueSoftReferencePrefixes"] = null;
+                dataChannelConfig[EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes] = null;
             }
             else
             {
                 List<string> softDataChannelConfigPrefixesInner = new List<string>();
                 softDataChannelConfigPrefixesInner.Add("com.almevex.scenario.Update");
-                dataChannelConfig["inboundEventQueueSoftReferencePrefixes"] = softDataChannelConfigPrefixesInner;
+                dataChannelConfig[EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes] = softDataChannelConfigPrefixesInner;
             }
             List<string> dataAndDiscoveryChannels = new List<string>();
             // the channel name we will use for Data events
             string dataChannelName = null;
             if (_scenarioService.ConfigUseRawDataChannel)
             {
-                dataChannelName = _scenarioId + ".Data.Raw";
+                dataChannelName = _scenarioId + Constants.CHANNELNAMESUFFIX_DATA_RAW;
             }
             else
             {
-                dataChannelName = _scenarioId + ".Data";
+                dataChannelName = _scenarioId + Constants.CHANNELNAMESUFFIX_DATA;
             }
             // add to list of channels, with user filter if configured
             if (_scenarioService.ConfigUseUserDataChannel)
@@ -1555,10 +1555,10 @@ namespace Almevex.Services.Scenario.Internal
             }
 
             // we don't need the message id field on the data channel
-            dataChannelConfig["messageIdFieldName"] = null;
+            dataChannelConfig[EventServiceChannelConstants.ConfigMessageIdFieldName] = null;
 
             // we need the private channel for the instance discovery too
-            requestInstancesPrivateChannelName = ScenarioService.GenerateNewPrivateChannelName() + "_InstanceDiscovery";
+            requestInstancesPrivateChannelName = ScenarioService.GenerateNewPrivateChannelName() + Constants.CHANNELNAMESUFFIX_INSTANCEDISCOVERY;
             dataAndDiscoveryChannels.Add(requestInstancesPrivateChannelName);
             LOGGER.Info("ScenarioDefinition.initDataChannel(...) - Data and Instance-discovery channel names: \"" + dataAndDiscoveryChannels + "\"");
 
@@ -1665,7 +1665,7 @@ namespace Almevex.Services.Scenario.Internal
             public override void HandleEvent(Event evt)
             {
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition$InstanceEventListener.handleEvent() - received a " + Constants.EVENTTYPE_INSTANCE.Name + "."); }
-                string scenarioId = ScenarioService.GetField<string>("scenarioId", evt);
+                string scenarioId = ScenarioService.GetField<string>(Constants.FIELDNAME_SCENARIO_ID, evt);
                 if (!_enclosingInstance._scenarioId.Equals(scenarioId))
                 {
                     if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition$InstanceEventListener.handleEvent() - [" + _enclosingInstance._scenarioId + "]  - Instance event was for a different ScenarioDefinition."); }
@@ -1675,7 +1675,7 @@ namespace Almevex.Services.Scenario.Internal
                 {
                     try
                     {
-                        long messageId = (long)evt.GetField("messageId");
+                        long messageId = (long)evt.GetField(Constants.FIELDNAME_MESSAGE_ID);
                         // ignore those instance creations that we didn't ask for
                         if (_filterMessageId == messageId)
                         {
@@ -1713,7 +1713,7 @@ namespace Almevex.Services.Scenario.Internal
 
             public override void HandleEvent(Event evt)
             {
-                string scenarioId = ScenarioService.GetField<string>("scenarioId", evt);
+                string scenarioId = ScenarioService.GetField<string>(Constants.FIELDNAME_SCENARIO_ID, evt);
                 if (!_enclosingInstance._scenarioId.Equals(scenarioId))
                 {
                     if (LOGGER.DebugEnabled()) LOGGER.Debug("ScenarioDefinition$RequestInstancesDoneEventListener.handleEvent() - [" + _enclosingInstance._scenarioId + "]  - RequestInstancesDone event was for a different ScenarioDefinition.");
@@ -1723,7 +1723,7 @@ namespace Almevex.Services.Scenario.Internal
                 {
                     try
                     {
-                        long messageId = (long)evt.GetField("messageId");
+                        long messageId = (long)evt.GetField(Constants.FIELDNAME_MESSAGE_ID);
                         // ignore install done events for other currently waiting instances of the same definition
                         if (_filterMessageId == messageId)
                         {

@@ -5,9 +5,7 @@ using System.Reflection;
 using System.Configuration;
 using System.Threading;
 
-using log4net;
-using log4net.Core;
-using log4net.Config;
+using Almevex.Services.Event;
 using Almevex.Event;
 using Almevex.Util;
 using Almevex.Net;
@@ -131,11 +129,11 @@ namespace Almevex.Services.Scenario.Internal
             }
 
             SafeDictionary<String, Object> channelConfig = new SafeDictionary<String, Object>(this._scenarioServiceConfig.Underlying);
-            channelConfig["inboundEventQueueSoftReferencePrefixes"] = null;
-            channelConfig["messageIdFieldName"] = null;
+            channelConfig[EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes] = null;
+            channelConfig[EventServiceChannelConstants.ConfigMessageIdFieldName] = null;
             _eventService.SetDisconnectIfSlow(this._configSlowDisconnect);
             ((Almevex.Engine.Client.IEngineClient)_eventService.MessagingClient).SetReconnectPeriod(this._configReconnectPeriod);
-            String[] channels = { "com.almevex.scenario" };
+            String[] channels = { Constants.COMMON_EVENT_PACKAGE };
             _commonEventServiceChannel = _eventService.AddChannel(channels, channelConfig);
 
             _commonEventServiceChannel.AddEventListener(scenarioServiceUnloadedListener, Constants.EVENTTYPE_SCENARIO_SERVICE_UNLOADED);
@@ -209,10 +207,10 @@ namespace Almevex.Services.Scenario.Internal
                     LOGGER.Debug("ScenarioService.addScenario(Event) - A discovery state of PENDING means we are effectively disconnected, but an EventServiceChannel$ReceiverThread thread for ScenarioDiscovery is still active. Returning without adding so that the thread will complete.");
                     return;
                 }
-                String scenarioId = GetField<String>("scenarioId", evt);
+                String scenarioId = GetField<String>(Constants.FIELDNAME_SCENARIO_ID, evt);
                 if (null != scenarioId && !_scenariosById.ContainsKey(scenarioId))
                 {
-                    String displayName = GetField<String>("displayName", evt);
+                    String displayName = GetField<String>(Constants.FIELDNAME_DISPLAY_NAME, evt);
                     if (null != _configScenarioInclusionFilter && !_configScenarioInclusionFilter.Contains(scenarioId))
                     {
                         if (LOGGER.DebugEnabled())
@@ -232,14 +230,14 @@ namespace Almevex.Services.Scenario.Internal
                             return;
                         }
                     }
-                    String description = GetField<String>("description", evt);
-                    String[] inputNames = GetField<String[]>("inputNames", evt);
-                    String[] inputTypes = GetField<String[]>("inputTypes", evt);
-                    String[] inputConstraints = GetField<String[]>("inputConstraints", evt);
-                    String[] inputDefaults = GetField<String[]>("inputDefaults", evt);
-                    String[] outputNames = GetField<String[]>("outputNames", evt);
-                    String[] outputTypes = GetField<String[]>("outputTypes", evt);
-                    Dictionary<string, string> extraParams = GetField<Dictionary<string, string>>("extraParams", evt);
+                    String description = GetField<String>(Constants.FIELDNAME_DESCRIPTION, evt);
+                    String[] inputNames = GetField<String[]>(Constants.FIELDNAME_INPUT_NAMES, evt);
+                    String[] inputTypes = GetField<String[]>(Constants.FIELDNAME_INPUT_TYPES, evt);
+                    String[] inputConstraints = GetField<String[]>(Constants.FIELDNAME_INPUT_CONSTRAINTS, evt);
+                    String[] inputDefaults = GetField<String[]>(Constants.FIELDNAME_INPUT_DEFAULTS, evt);
+                    String[] outputNames = GetField<String[]>(Constants.FIELDNAME_OUTPUT_NAMES, evt);
+                    String[] outputTypes = GetField<String[]>(Constants.FIELDNAME_OUTPUT_TYPES, evt);
+                    Dictionary<string, string> extraParams = GetField<Dictionary<string, string>>(Constants.FIELDNAME_EXTRA_PARAMS, evt);
 
                     if (null != scenarioId && null != description && null != inputNames
                             && null != inputTypes && null != inputConstraints
@@ -271,7 +269,7 @@ namespace Almevex.Services.Scenario.Internal
                         try
                         {
                             LOGGER.Debug("ScenarioService.addScenario(Event) - notifying listeners about new ScenarioDefinition...");
-                            _propertyChangeSupport.FireChange("Almevex.Services.Scenario.IScenarioService.ScenarioAdded", null, newScenarioDefinition);
+                            _propertyChangeSupport.FireChange(ScenarioServiceConstants.PropertyScenarioAdded, null, newScenarioDefinition);
                         }
                         finally
                         {
@@ -319,7 +317,7 @@ namespace Almevex.Services.Scenario.Internal
                     {
                         LOGGER.Debug("ScenarioService.removeScenario(scenarioDefinition) - firing PropertyScenarioRemoved for \"" + scenarioId + "\".");
                     }
-                    _propertyChangeSupport.FireChange("Almevex.Services.Scenario.IScenarioService.ScenarioRemoved", null, scenarioDefinition);
+                    _propertyChangeSupport.FireChange(ScenarioServiceConstants.PropertyScenarioRemoved, null, scenarioDefinition);
                 }
                 else
                 {
@@ -345,7 +343,7 @@ namespace Almevex.Services.Scenario.Internal
                     {
                         LOGGER.Debug("ScenarioService.handle_scenarioServiceUnloaded() - firing PropertyScenarioRemoved for \"" + scenario.Id + "\".");
                     }
-                    _propertyChangeSupport.FireChange("Almevex.Services.Scenario.IScenarioService.ScenarioRemoved", null, scenario);
+                    _propertyChangeSupport.FireChange(ScenarioServiceConstants.PropertyScenarioRemoved, null, scenario);
                     _scenariosById.Remove(scenarioId);
                     scenario.Destroy();
                 }
@@ -356,19 +354,19 @@ namespace Almevex.Services.Scenario.Internal
                 {
                     LOGGER.Debug("ScenarioService.handle_scenarioServiceUnloaded() - firing PropertyScenarioServiceUnloaded.");
                 }
-                _propertyChangeSupport.FireChange("Almevex.Services.Scenario.IScenarioService.ScenarioServiceUnloaded", null, this);
+                _propertyChangeSupport.FireChange(ScenarioServiceConstants.PropertyScenarioServiceUnloaded, null, this);
                 LOGGER.Debug("ScenarioService.handle_scenarioServiceUnloaded() - done.");
             }
         }
 
         internal static String GenerateNewPrivateChannelName()
         {
-            String new_name = ("com.almevex.scenario.private_" + (NextMessageId() + ("_" + ((System.DateTime.Now.Ticks - 621355968000000000L) / 10000L))));
+            String newName = "com.almevex.scenario.private_" + NextMessageId() + "_" + (System.DateTime.Now.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
             if (LOGGER.DebugEnabled())
             {
-                LOGGER.Debug("ScenarioService.generateNewPrivateChannelName() - generated new name: \"" + new_name + "\".");
+                LOGGER.Debug("ScenarioService.generateNewPrivateChannelName() - generated new name: \"" + newName + "\".");
             }
-            return new_name;
+            return newName;
         }
 
         protected internal virtual void ReadConfig()
@@ -397,7 +395,7 @@ namespace Almevex.Services.Scenario.Internal
             try
             {
                 LOGGER.Debug("ScenarioService.ReadConfig() - configScenarioInclusionFilter");
-                obj = _scenarioServiceConfig["scenarioInclusionFilter"];
+                obj = _scenarioServiceConfig[ScenarioServiceConstants.ConfigScenarioInclusionFilter];
 
                 if (null != obj && obj is ICollection<String>)
                 {
@@ -416,7 +414,7 @@ namespace Almevex.Services.Scenario.Internal
                 LOGGER.Debug("Caught ArgumentNullException with msg: " + ane.Message);
                 LOGGER.Debug(ane.StackTrace);
             }
-            obj = _scenarioServiceConfig["scenarioExclusionFilter"];
+            obj = _scenarioServiceConfig[ScenarioServiceConstants.ConfigScenarioExclusionFilter];
             if (null != obj && obj is ICollection<String>)
             {
                 _configScenarioExclusionFilter = (ICollection<String>)obj;
@@ -425,7 +423,7 @@ namespace Almevex.Services.Scenario.Internal
             {
                 LOGGER.Info("ScenarioService.readConfig() - configScenarioExclusionFilter: " + ((null == _configScenarioExclusionFilter) ? "NULL" : CollectionHelper.ToAlmevexString(new List<String>(_configScenarioExclusionFilter))));
             }
-            obj = _scenarioServiceConfig["strongDataInboundEventQueue"];
+            obj = _scenarioServiceConfig[ScenarioServiceConstants.ConfigStrongDataInboundEventQueue];
             if (null != obj && obj is bool)
             {
                 _configStrongDataInboundEventQueue = (bool)obj;
@@ -434,7 +432,7 @@ namespace Almevex.Services.Scenario.Internal
             {
                 LOGGER.Info("ScenarioService.readConfig() - configStrongDataInboundEventQueue: " + _configStrongDataInboundEventQueue);
             }
-            obj = _scenarioServiceConfig["useRawDataChannel"];
+            obj = _scenarioServiceConfig[ScenarioServiceConstants.ConfigUseRawDataChannel];
             if (null != obj && obj is bool)
             {
                 _configUseRawDataChannel = (bool)obj;
@@ -494,7 +492,7 @@ namespace Almevex.Services.Scenario.Internal
             {
                 LOGGER.Info("ScenarioService.readConfig() - configReconnectPeriod: " + _configReconnectPeriod);
             }
-            obj = _scenarioServiceConfig["ackDataTimeout"];
+            obj = _scenarioServiceConfig[ScenarioServiceConstants.ConfigAckDataTimeout];
             if (null != obj && obj is System.ValueType)
             {
                 _configAckDataTimeout = Convert.ToInt64((System.ValueType)obj);
@@ -503,7 +501,7 @@ namespace Almevex.Services.Scenario.Internal
             {
                 LOGGER.Info("ScenarioService.readConfig() - configAckDataTimeout: " + _configAckDataTimeout);
             }
-            obj = _scenarioServiceConfig["messageIdFieldName"];
+            obj = _scenarioServiceConfig[EventServiceChannelConstants.ConfigMessageIdFieldName];
             if (null != obj && obj is String)
             {
                 LOGGER.Warn("ScenarioService.readConfig() - The configMessageIdFieldName has been changed - DON'T DO THAT. The ScenarioService requires the default field name for the MessageId.");
@@ -533,7 +531,7 @@ namespace Almevex.Services.Scenario.Internal
                 }
                 DiscoveryStatus oldDiscoveryStatus = this._discoveryStatus;
                 this._discoveryStatus = value;
-                this._propertyChangeSupport.FireChange("Almevex.Services.Scenario.IScenarioService.ScenarioDiscoveryStatus", oldDiscoveryStatus, value);
+                this._propertyChangeSupport.FireChange(ScenarioServiceConstants.PropertyScenarioDiscoveryStatus, oldDiscoveryStatus, value);
             }
         }
 
@@ -658,7 +656,7 @@ namespace Almevex.Services.Scenario.Internal
 
                 this.DiscoveryStatus = DiscoveryStatus.Pending;
                 LOGGER.Debug("ScenarioService.handleDisconnection() - removing the common channel...");
-                _eventService.RemoveChannel("com.almevex.scenario");
+                _eventService.RemoveChannel(Constants.COMMON_EVENT_PACKAGE);
 
 
                 if (null != _privateChannelName)
@@ -814,7 +812,7 @@ namespace Almevex.Services.Scenario.Internal
                     _privateChannelName = GenerateNewPrivateChannelName();
                     try
                     {
-                        requestScenariosEvent.SetField("channel", _privateChannelName);
+                        requestScenariosEvent.SetField(Constants.FIELDNAME_CHANNEL, _privateChannelName);
                     }
                     catch (Exception t)
                     {
@@ -825,8 +823,8 @@ namespace Almevex.Services.Scenario.Internal
                     }
 
                     SafeDictionary<String, Object> channelConfig = new SafeDictionary<String, Object>(this._scenarioServiceConfig.Underlying);
-                    channelConfig["inboundEventQueueSoftReferencePrefixes"] = null;
-                    channelConfig["messageIdFieldName"] = null;
+                    channelConfig[EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes] = null;
+                    channelConfig[EventServiceChannelConstants.ConfigMessageIdFieldName] = null;
 
                     Almevex.Services.Event.IEventServiceChannel privateEventServiceChannel;
 
@@ -908,7 +906,7 @@ namespace Almevex.Services.Scenario.Internal
                 {
                     LOGGER.Debug("ScenarioService.initCommonChannel()$EventListenerAdapter.handleEvent() - received a " + Constants.EVENTTYPE_SCENARIO_UNLOADED.Name + ".");
                 }
-                string scenarioId = GetField<String>("scenarioId", evt);
+                string scenarioId = GetField<String>(Constants.FIELDNAME_SCENARIO_ID, evt);
 
                 if (LOGGER.DebugEnabled())
                 {
@@ -1031,8 +1029,8 @@ namespace Almevex.Services.Scenario.Internal
                 String s = System.Environment.GetEnvironmentVariable(ScenarioServiceConstants.PropDefaultAckDataTimeout);
                 if (null != s)
                     return long.Parse(s);
-                else if ((null != appConfig) && appConfig.Contains("ackDataTimeout"))
-                    return (long)appConfig["ackDataTimeout"];
+                else if ((null != appConfig) && appConfig.Contains(ScenarioServiceConstants.ConfigAckDataTimeout))
+                    return (long)appConfig[ScenarioServiceConstants.ConfigAckDataTimeout];
                 else
                     return 60000L;
             }
@@ -1042,8 +1040,8 @@ namespace Almevex.Services.Scenario.Internal
                 String s = System.Environment.GetEnvironmentVariable(ScenarioServiceConstants.PropOverrideAckDataTimeout);
                 if (null != s)
                     return long.Parse(s);
-                else if ((null != appConfig) && (appConfig.Contains("overrideAckDataTimeout")))
-                    return (long)appConfig["overrideAckDataTimeout"];
+                else if ((null != appConfig) && (appConfig.Contains(ScenarioServiceConstants.ConfigOverrideAckDataTimeout)))
+                    return (long)appConfig[ScenarioServiceConstants.ConfigOverrideAckDataTimeout];
                 else
                     return 120000L;
             }
@@ -1053,7 +1051,7 @@ namespace Almevex.Services.Scenario.Internal
                 String s = System.Environment.GetEnvironmentVariable(ScenarioServiceConstants.PropOverrideAckDataTimeout);
                 if (null != s)
                     return true;
-                else if ((null != appConfig) && (appConfig.Contains("overrideAckDataTimeout")))
+                else if ((null != appConfig) && (appConfig.Contains(ScenarioServiceConstants.ConfigOverrideAckDataTimeout)))
                     return true;
                 else
                     return false;
