@@ -1,13 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Almevex.Services.Scenario.Internal;
 
 using Almevex.Util;
 
 namespace Almevex.Services.Scenario.Internal
 {
-	using IScenarioInstance = Almevex.Services.Scenario.IScenarioInstance;
 
     /// <summary>
     /// Publicly accessible portion of the API consumers. This is an extension

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml;
-using Almevex.Services.Scenario.Internal.Validation;
 using Almevex.Util;
 
 namespace Almevex.Services.Scenario.Internal.Validation
@@ -12,7 +11,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
     class InputParamValidator
     {
         private static readonly Logger LOGGER = Logger.GetLogger(typeof(InputParamValidator));
-        private ScenarioDefinition _scenarioDefiniton;
+        private ScenarioDefinition _scenarioDefinition;
 
 
         private List<ValidationConfigModel> _validationConfigModels;
@@ -29,19 +28,19 @@ namespace Almevex.Services.Scenario.Internal.Validation
                 LOGGER.Debug("InputParamValidator.<init> - constructing new validator for scenarioId: " + scenarioDefinition.Id);
             }
           
-            _scenarioDefiniton = scenarioDefinition;
+            _scenarioDefinition = scenarioDefinition;
             createValidationConfigModels();
         }
 
 
         private void createValidationConfigModels()
         {
-            _validationConfigModels = new List<ValidationConfigModel>(_scenarioDefiniton.InputParameterConstraints.Count);
-            _validationConfigModelsMap = new Dictionary<string, ValidationConfigModel>(_scenarioDefiniton.InputParameterConstraints.Count);
-            for(int i = 0 ; i < _scenarioDefiniton.InputParameterNames.Count; i++)
+            _validationConfigModels = new List<ValidationConfigModel>(_scenarioDefinition.InputParameterConstraints.Count);
+            _validationConfigModelsMap = new Dictionary<string, ValidationConfigModel>(_scenarioDefinition.InputParameterConstraints.Count);
+            for(int i = 0 ; i < _scenarioDefinition.InputParameterNames.Count; i++)
             {
-                string constraintString = _scenarioDefiniton.InputParameterConstraints[i];
-                string paramName = _scenarioDefiniton.InputParameterNames[i];
+                string constraintString = _scenarioDefinition.InputParameterConstraints[i];
+                string paramName = _scenarioDefinition.InputParameterNames[i];
                 XmlDocument newDocument = null;
                 ValidationConfigModel model = null;
                 if (constraintString != null && constraintString.Length > 0)
@@ -52,14 +51,14 @@ namespace Almevex.Services.Scenario.Internal.Validation
                 }
                 else
                 {
-                    LOGGER.Warn("InputParamValidator.createValidationConfigModels() - scenarioId=\"" + _scenarioDefiniton.Id + "\", Missing validation constraints for paramName=\"" + paramName + "\"");
+                    LOGGER.Warn("InputParamValidator.createValidationConfigModels() - scenarioId=\"" + _scenarioDefinition.Id + "\", Missing validation constraints for paramName=\"" + paramName + "\"");
                 }
                 _validationConfigModels.Add(model);
                 _validationConfigModelsMap[paramName] = model;
 
                 if (LOGGER.DebugEnabled())
                 {
-                    LOGGER.Debug("InputParamValidator.createValidationConfigModels() - scenarioId=\"" + _scenarioDefiniton.Id + "\", paramName=\"" + paramName + "\" - " + model);
+                    LOGGER.Debug("InputParamValidator.createValidationConfigModels() - scenarioId=\"" + _scenarioDefinition.Id + "\", paramName=\"" + paramName + "\" - " + model);
                 }
             }
         }
@@ -77,38 +76,38 @@ namespace Almevex.Services.Scenario.Internal.Validation
             {
                 if (LOGGER.DebugEnabled())
                 {
-                    LOGGER.Debug("InputParamValidator.validateParameters() - scenarioId=\"" + _scenarioDefiniton.Id + "\" - no values supplied - nothing to validate.");
+                    LOGGER.Debug("InputParamValidator.validateParameters() - scenarioId=\"" + _scenarioDefinition.Id + "\" - no values supplied - nothing to validate.");
                 }
                 return;
             }
 
-            var validParamNames = _scenarioDefiniton.InputParameterNames;
+            var validParamNames = _scenarioDefinition.InputParameterNames;
 
             string aParamName = null;
             string aParamFailureMessage = null;
             InvalidInputParameterException validationExceptionToThrow = new InvalidInputParameterException("Invalid input parameter(s). Exception contains ValidationFailureMessage(s).");
 
             List<string> paramNames = new List<string>(inputParamValues.Keys);
-            foreach(var aParamName2 in paramNames)
+            foreach(var paramName in paramNames)
             {
-                var aParamValue = inputParamValues[aParamName2];
+                var aParamValue = inputParamValues[paramName];
                 object aValidValue;
                 string aFailureMessage;
 
-                if (!validParamNames.Contains(aParamName2))
+                if (!validParamNames.Contains(paramName))
                 {
                     // Non-existent parameter!
-                    aParamName = aParamName2;
+                    aParamName = paramName;
                     aParamFailureMessage = ScenarioValidationResources.nonexistent_parameter;
-                    validationExceptionToThrow.AddValidationFailureMessage(aParamName2, aParamFailureMessage);
+                    validationExceptionToThrow.AddValidationFailureMessage(paramName, aParamFailureMessage);
                     if (stopAtFirstError)
                         throw validationExceptionToThrow;
                 }
-                else if (null != (aFailureMessage = validateSingleParameterValue(aParamName2, aParamValue, edit, out aValidValue)))
+                else if (null != (aFailureMessage = validateSingleParameterValue(paramName, aParamValue, edit, out aValidValue)))
                 {
-                    aParamName = aParamName2;
+                    aParamName = paramName;
                     aParamFailureMessage = aFailureMessage;
-                    validationExceptionToThrow.AddValidationFailureMessage(aParamName2, aParamFailureMessage);
+                    validationExceptionToThrow.AddValidationFailureMessage(paramName, aParamFailureMessage);
                     if (stopAtFirstError)
                         throw validationExceptionToThrow;
                 }
@@ -116,7 +115,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
                 {
                     // Replace value with validated and possibly modified version
                     if (aValidValue != aParamValue)
-                        inputParamValues[aParamName2] = aValidValue;
+                        inputParamValues[paramName] = aValidValue;
                 }
             }
 
@@ -405,9 +404,9 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
                 return ret;
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                throw e;
+                throw;
             }
         }
 

@@ -28,8 +28,7 @@ namespace Almevex.Services.Scenario.Internal.Validation {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Almevex.interface.src.Almevex.Services.Scenario.Internal.Validation.ScenarioVali" +
-                            "dationResources", typeof(ScenarioValidationResources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Almevex.Services.Scenario.Internal.Validation.ScenarioValidationResources", typeof(ScenarioValidationResources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Almevex.Services.Scenario.Internal.Validation;
 
 namespace Almevex.Services.Scenario.Internal.Validation
 {
@@ -23,14 +22,14 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute typeAttribute = _root.Attributes["type"];
+                XmlAttribute typeAttribute = _root.Attributes[ValidationConstants.TYPE_ATTRIBUTE];
                 return typeAttribute == null ? ValidationConstants.DEFAULT_TYPE : typeAttribute.Value;
             }
             set
             {
                 // Check it's a valid sting type
                 ParameterTypeHelper.FromScenarioType(value);
-                setAttribute(_root, "type", value);
+                setAttribute(_root, ValidationConstants.TYPE_ATTRIBUTE, value);
             }
         }
 
@@ -49,7 +48,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute uniqueAttribute = _root.Attributes["unique"];
+                XmlAttribute uniqueAttribute = _root.Attributes[ValidationConstants.UNIQUE_ATTRIBUTE];
                 return uniqueAttribute != null && uniqueAttribute.Value.ToLower() == "true";
             }
         }
@@ -58,7 +57,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute mutabilityAttribute = _root.Attributes["mutability"];
+                XmlAttribute mutabilityAttribute = _root.Attributes[ValidationConstants.MUTABILITY_ATTRIBUTE];
                 if (mutabilityAttribute == null)
                     return ValidationConstants.DEFAULT_MUTABILITY;
 
@@ -80,9 +79,9 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute minLengthAtrribute = _root.Attributes["minlength"];
+                XmlAttribute minLengthAttribute = _root.Attributes[ValidationConstants.MIN_LENGTH_ATTRIBUTE];
                 int minLength;
-                if (minLengthAtrribute != null && Int32.TryParse(minLengthAtrribute.Value, out minLength))
+                if (minLengthAttribute != null && Int32.TryParse(minLengthAttribute.Value, out minLength))
                     return minLength;
 
                 return ValidationConstants.DEFAULT_MINIMUM_LENGTH;
@@ -93,9 +92,9 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute maxLengthAtrribute = _root.Attributes["maxlength"];
+                XmlAttribute maxLengthAttribute = _root.Attributes[ValidationConstants.MAX_LENGTH_ATTRIBUTE];
                 int maxLength;
-                if (maxLengthAtrribute != null && Int32.TryParse(maxLengthAtrribute.Value, out maxLength))
+                if (maxLengthAttribute != null && Int32.TryParse(maxLengthAttribute.Value, out maxLength))
                     return maxLength;
 
                 return ValidationConstants.DEFAULT_MAXIMUM_LENGTH;
@@ -106,7 +105,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute stringcaseAttribute = _root.Attributes["stringcase"];
+                XmlAttribute stringcaseAttribute = _root.Attributes[ValidationConstants.STRING_CASE_ATTRIBUTE];
                 if (stringcaseAttribute == null)
                     return ValidationConstants.DEFAULT_STRING_CASE;
 
@@ -128,7 +127,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute trimWhitespaceAttribute = _root.Attributes["trim"];
+                XmlAttribute trimWhitespaceAttribute = _root.Attributes[ValidationConstants.TRIM_WHITESPACE_ATTRIBUTE];
                 return trimWhitespaceAttribute == null || trimWhitespaceAttribute.Value.ToLower() == "true";
             }
         }
@@ -140,7 +139,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute minValueAttribute = _root.Attributes["minvalue"];
+                XmlAttribute minValueAttribute = _root.Attributes[ValidationConstants.MIN_VALUE_ATTRIBUTE];
 
                 // Try to parse as an int
                 long iValue;
@@ -163,7 +162,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlAttribute maxValueAttribute = _root.Attributes["maxvalue"];
+                XmlAttribute maxValueAttribute = _root.Attributes[ValidationConstants.MAX_VALUE_ATTRIBUTE];
 
                 // Try to parse as an int
                 long iValue;
@@ -186,10 +185,10 @@ namespace Almevex.Services.Scenario.Internal.Validation
         {
             get
             {
-                XmlNode enumerationNode = _root.SelectSingleNode("enumeration");
+                XmlNode enumerationNode = _root.SelectSingleNode(ValidationConstants.ENUMERATION_ELEMENT);
                 if (enumerationNode != null)
                 {
-                    XmlNodeList enumValueElements = enumerationNode.SelectNodes("enumvalue");
+                    XmlNodeList enumValueElements = enumerationNode.SelectNodes(ValidationConstants.ENUM_VALUE_ELEMENT);
                     if (enumValueElements != null)
                     {
                         String[] choices = new String[enumValueElements.Count];
@@ -301,11 +300,11 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
         public virtual void InitializeForString(int? minLength, int? maxLength, string stringCase, bool trim)
         {
-            setAttribute(_root, "type", ValidationConstants.STRING);
+            setAttribute(_root, ValidationConstants.TYPE_ATTRIBUTE, ValidationConstants.STRING);
             SetMaxLengthConstraint(maxLength);
             SetMinLengthConstraint(minLength);
             SetStringCaseConstraint(stringCase);
-            SetStringTrimContraint(trim);
+            SetStringTrimConstraint(trim);
         }
 
         public virtual void InitializeForInteger(bool unique, string mutability, ValueType minValue, ValueType maxValue)
@@ -317,7 +316,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
         public virtual void InitializeForInteger(ValueType minValue, ValueType maxValue)
         {
-            setAttribute(_root, "type", ValidationConstants.INTEGER);
+            setAttribute(_root, ValidationConstants.TYPE_ATTRIBUTE, ValidationConstants.INTEGER);
             SetMinValueConstraint(minValue);
             SetMaxValueConstraint(maxValue);
         }
@@ -331,7 +330,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
         public virtual void InitializeForFloat(ValueType minValue, ValueType maxValue)
         {
-            setAttribute(_root, "type", ValidationConstants.FLOAT);
+            setAttribute(_root, ValidationConstants.TYPE_ATTRIBUTE, ValidationConstants.FLOAT);
             SetMinValueConstraint(minValue);
             SetMaxValueConstraint(maxValue);
         }
@@ -345,7 +344,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
         public virtual void InitializeForEnumeration(object[] choices)
         {
-            setAttribute(_root, "type", ValidationConstants.ENUMERATION);
+            setAttribute(_root, ValidationConstants.TYPE_ATTRIBUTE, ValidationConstants.ENUMERATION);
             if (choices != null)
             {
                 SetEnumerationChoices(choices);
@@ -361,7 +360,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
         public virtual void InitializeForBoolean()
         {
-            setAttribute(_root, "type", ValidationConstants.BOOLEAN);
+            setAttribute(_root, ValidationConstants.TYPE_ATTRIBUTE, ValidationConstants.BOOLEAN);
         }
 
         public virtual string ToXMLString()
@@ -371,88 +370,88 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
         public virtual void SetMaxLengthConstraint(int? value)
         {
-            if (Type.Equals("string"))
+            if (Type.Equals(ValidationConstants.STRING))
             {
-                setAttribute(_root, "maxlength", value == null ? "" : value.Value.ToString());
+                setAttribute(_root, ValidationConstants.MAX_LENGTH_ATTRIBUTE, value == null ? "" : value.Value.ToString());
             }
         }
 
         public virtual void SetMinLengthConstraint(int? value)
         {
-            if (Type.Equals("string"))
+            if (Type.Equals(ValidationConstants.STRING))
             {
-                setAttribute(_root, "minlength", value == null ? "" : value.Value.ToString());
+                setAttribute(_root, ValidationConstants.MIN_LENGTH_ATTRIBUTE, value == null ? "" : value.Value.ToString());
             }
         }
 
         public virtual void SetMaxValueConstraint(ValueType value)
         {
-            if (Type.Equals("float"))
+            if (Type.Equals(ValidationConstants.FLOAT))
             {
-                setAttribute(_root, "maxvalue", value == null ? "" : Convert.ToDouble(value: value).ToString());
+                setAttribute(_root, ValidationConstants.MAX_VALUE_ATTRIBUTE, value == null ? "" : Convert.ToDouble(value).ToString());
             }
-            else if (Type.Equals("integer"))
+            else if (Type.Equals(ValidationConstants.INTEGER))
             {
-                setAttribute(_root, "maxvalue", value == null ? "" : Convert.ToInt64(value: value).ToString());
+                setAttribute(_root, ValidationConstants.MAX_VALUE_ATTRIBUTE, value == null ? "" : Convert.ToInt64(value).ToString());
             }
         }
 
         public virtual void SetMinValueConstraint(ValueType value)
         {
-            if (Type.Equals("float"))
+            if (Type.Equals(ValidationConstants.FLOAT))
             {
-                setAttribute(_root, "minvalue", value == null ? "" : Convert.ToDouble(value: value).ToString());
+                setAttribute(_root, ValidationConstants.MIN_VALUE_ATTRIBUTE, value == null ? "" : Convert.ToDouble(value).ToString());
             }
-            else if (Type.Equals("integer"))
+            else if (Type.Equals(ValidationConstants.INTEGER))
             {
-                setAttribute(_root, "minvalue", value == null ? "" : Convert.ToInt64(value: value).ToString());
+                setAttribute(_root, ValidationConstants.MIN_VALUE_ATTRIBUTE, value == null ? "" : Convert.ToInt64(value).ToString());
             }
         }
 
         public virtual void SetUniqueConstraint(bool value)
         {
-            setAttribute(_root, "unique", value);
+            setAttribute(_root, ValidationConstants.UNIQUE_ATTRIBUTE, value);
         }
 
         public virtual void SetMutabilityConstraint(string value)
         {
-            setAttribute(_root, "mutability", value);
+            setAttribute(_root, ValidationConstants.MUTABILITY_ATTRIBUTE, value);
         }
 
         public virtual void SetStringCaseConstraint(string value)
         {
-            if (Type.Equals("string"))
+            if (Type.Equals(ValidationConstants.STRING))
             {
-                if (value.Equals("mixed") || value.Equals("lower") || value.Equals("upper"))
-                    setAttribute(_root, "stringcase", value);
+                if (value.Equals(ValidationConstants.MIXED_CASE) || value.Equals(ValidationConstants.LOWER_CASE) || value.Equals(ValidationConstants.UPPER_CASE))
+                    setAttribute(_root, ValidationConstants.STRING_CASE_ATTRIBUTE, value);
             }
         }
 
-        public virtual void SetStringTrimContraint(bool value)
+        public virtual void SetStringTrimConstraint(bool value)
         {
-            if (Type.Equals("string"))
+            if (Type.Equals(ValidationConstants.STRING))
             {
-                setAttribute(_root, "trim", value);
+                setAttribute(_root, ValidationConstants.TRIM_WHITESPACE_ATTRIBUTE, value);
             }
         }
 
         public virtual void SetEnumerationChoices(object[] value)
         {
-            if (Type.Equals("enumeration"))
+            if (Type.Equals(ValidationConstants.ENUMERATION))
             {
                 if (value != null)
                 {
-                    XmlNode enumerationNode = _root.OwnerDocument.CreateElement("enumeration");
+                    XmlNode enumerationNode = _root.OwnerDocument.CreateElement(ValidationConstants.ENUMERATION_ELEMENT);
 
                     for (int i = 0; i < value.Length; i++)
                     {
-                        XmlNode enumValueElement = _root.OwnerDocument.CreateElement("enumvalue");
-                        setAttribute(enumValueElement, "label", value[i]);
+                        XmlNode enumValueElement = _root.OwnerDocument.CreateElement(ValidationConstants.ENUM_VALUE_ELEMENT);
+                        setAttribute(enumValueElement, ValidationConstants.LABEL_ATTRIBUTE, value[i]);
                         enumerationNode.AppendChild(enumValueElement);
                     }
 
                     // remove the existing nodes
-                    foreach (XmlNode enumerationelement in _root.SelectNodes("enumeration"))
+                    foreach (XmlNode enumerationelement in _root.SelectNodes(ValidationConstants.ENUMERATION_ELEMENT))
                         _root.RemoveChild(enumerationelement);
 
                     _root.AppendChild(enumerationNode);
@@ -491,7 +490,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
         public const string ENUM_VALUE_ELEMENT = "enumvalue";
         public const string LABEL_ATTRIBUTE = "label";
 
-        public const string Type_ATTRIBUTE = "type";
+        public const string TYPE_ATTRIBUTE = "type";
         public const string MIN_LENGTH_ATTRIBUTE = "minlength";
         public static readonly int? DEFAULT_MINIMUM_LENGTH = null;
         public const string MAX_LENGTH_ATTRIBUTE = "maxlength";
