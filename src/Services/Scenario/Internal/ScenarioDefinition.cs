@@ -1778,12 +1778,12 @@ namespace Almevex.Services.Scenario.Internal
                 }
             }
 
-            internal bool _gotAck_Field = false;
+            internal bool _ackReceived = false;
 
 
             internal bool _success = false;
 
-            internal bool _gotResponse_Field = false;
+            internal bool _responseReceived = false;
 
             internal AckResponseSynchroniser(ScenarioDefinition enclosingInstance, long messageId)
             {
@@ -1807,7 +1807,7 @@ namespace Almevex.Services.Scenario.Internal
                 {
                     LOGGER.Debug("AckResponseSynchroniser[" + _messageId + "].gotAck(" + success + ")");
                     _success = success;
-                    _gotAck_Field = true;
+                    _ackReceived = true;
                     checkForNotify();
                 }
             }
@@ -1817,7 +1817,7 @@ namespace Almevex.Services.Scenario.Internal
                 lock (this)
                 {
                     LOGGER.Debug("AckResponseSynchroniser[" + _messageId + "].gotResponse()");
-                    _gotResponse_Field = true;
+                    _responseReceived = true;
                     checkForNotify();
                 }
             }
@@ -1843,10 +1843,10 @@ namespace Almevex.Services.Scenario.Internal
 
             internal virtual bool finished()
             {
-                LOGGER.Debug("AckResponseSynchroniser[" + _messageId + "].finished() = " + ((_gotAck_Field && !_success)
-                                || (_gotAck_Field && _gotResponse_Field)));
-                return ((_gotAck_Field && !_success)
-                        || (_gotAck_Field && _gotResponse_Field));
+                LOGGER.Debug("AckResponseSynchroniser[" + _messageId + "].finished() = " + ((_ackReceived && !_success)
+                                || (_ackReceived && _responseReceived)));
+                return ((_ackReceived && !_success)
+                        || (_ackReceived && _responseReceived));
             }
 
             internal virtual bool waitForCompletion()

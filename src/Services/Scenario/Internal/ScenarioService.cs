@@ -15,12 +15,12 @@ namespace Almevex.Services.Scenario.Internal
 {
     internal class ScenarioService : IScenarioService, IDisposable
     {
-        private static readonly Logger LOGGER = Logger.GetLogger(typeof(Almevex.Services.Scenario.Internal.ScenarioService));
+        private static readonly Logger LOGGER = Logger.GetLogger(typeof(ScenarioService));
         private readonly object scenarioServiceLock;
         private volatile bool _destroyed = true;
         private readonly bool _shouldDestroyEventService;
-        private Almevex.Services.Event.IEventService _eventService;
-        private Almevex.Services.Event.IEventServiceChannel _commonEventServiceChannel;
+        private IEventService _eventService;
+        private IEventServiceChannel _commonEventServiceChannel;
         private string _privateChannelName = null;
         private readonly SafeDictionary<string, IScenarioDefinition> _scenariosByDisplayName = new SafeDictionary<string, IScenarioDefinition>();
         private readonly SafeDictionary<string, IScenarioDefinition> _scenariosById = new SafeDictionary<string, IScenarioDefinition>();
@@ -61,7 +61,7 @@ namespace Almevex.Services.Scenario.Internal
         {
         }
 
-        internal ScenarioService(Almevex.Services.Event.IEventService eventService, bool shouldDestroyEventService, Dictionary<string, Object> scenarioServiceConfig, PropertyChangedEventHandler listener)
+        internal ScenarioService(IEventService eventService, bool shouldDestroyEventService, Dictionary<string, Object> scenarioServiceConfig, PropertyChangedEventHandler listener)
         {
             LOGGER.Info("ScenarioService.<init>(IEventService) - called.");
             String message;
@@ -153,7 +153,7 @@ namespace Almevex.Services.Scenario.Internal
             }
         }
 
-        public virtual Almevex.Services.Event.IEventService EventService
+        public virtual IEventService EventService
         {
             get
             {
@@ -632,9 +632,9 @@ namespace Almevex.Services.Scenario.Internal
 
         private void onConnectedPropertyChange(Object sender, PropertyChangedEventArgs evt)
         {
-            bool new_value = (bool)evt.NewValue;
-            LOGGER.Debug("ScenarioService.PropertyChange() - PROPERTY_CONNECTED new value: " + new_value);
-            if (new_value)
+            bool connected = (bool)evt.NewValue;
+            LOGGER.Debug("ScenarioService.PropertyChange() - PROPERTY_CONNECTED new value: " + connected);
+            if (connected)
             {
                 HandleReconnection();
             }
@@ -826,7 +826,7 @@ namespace Almevex.Services.Scenario.Internal
                     channelConfig[EventServiceChannelConstants.ConfigInboundEventQueueSoftReferencePrefixes] = null;
                     channelConfig[EventServiceChannelConstants.ConfigMessageIdFieldName] = null;
 
-                    Almevex.Services.Event.IEventServiceChannel privateEventServiceChannel;
+                    IEventServiceChannel privateEventServiceChannel;
 
                     try
                     {
@@ -1032,7 +1032,7 @@ namespace Almevex.Services.Scenario.Internal
                 else if ((null != appConfig) && appConfig.Contains(ScenarioServiceConstants.ConfigAckDataTimeout))
                     return (long)appConfig[ScenarioServiceConstants.ConfigAckDataTimeout];
                 else
-                    return 60000L;
+                    return ScenarioServiceConstants.DefaultAckDataTimeout;
             }
 
             public long OverrideAckDataTimeout()
@@ -1151,9 +1151,9 @@ namespace Almevex.Services.Scenario.Internal
         internal class RequestScenariosDoneEventListener : EventListenerAdapter
         {
             private ScenarioService _enclosingInstance;
-            private Almevex.Services.Event.IEventServiceChannel _privateEventServiceChannel = null;
+            private IEventServiceChannel _privateEventServiceChannel = null;
 
-            internal RequestScenariosDoneEventListener(ScenarioService enclosingInstance, Almevex.Services.Event.IEventServiceChannel privateChannel)
+            internal RequestScenariosDoneEventListener(ScenarioService enclosingInstance, IEventServiceChannel privateChannel)
             {
                 this._enclosingInstance = enclosingInstance;
                 this._privateEventServiceChannel = privateChannel;
