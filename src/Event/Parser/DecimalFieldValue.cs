@@ -46,10 +46,6 @@ namespace Almevex.Event.Parser
 			{
 				decimalRep = null;
 			}
-			catch (ArgumentNullException) 
-			{
-				throw;
-			} 
 			if (decimalRep == null) 
 			{
 				try
