@@ -870,7 +870,7 @@ namespace Almevex.Services.Scenario.Internal
                 else
                 {
                     LOGGER.Warn("ScenarioDefinition.createInstance() - (id=\"" + _scenarioId + "\") Failed to create new instance (NACK)");
-                    synchroniser.gotAck(false);
+                    synchroniser.failed();
                 }
             }
             finally
@@ -1018,7 +1018,7 @@ namespace Almevex.Services.Scenario.Internal
                     wrapper.ReleaseLock();
                     wrapper = null;
                 }
-                return success && synchroniser.waitForCompletion();
+                return synchroniser.waitForCompletion() && success;
             }
             finally
             {
@@ -1116,7 +1116,7 @@ namespace Almevex.Services.Scenario.Internal
                     wrapper = null;
                 }
 
-                return success && synchroniser.waitForCompletion();
+                return synchroniser.waitForCompletion() && success;
             }
             finally
             {
@@ -1178,10 +1178,10 @@ namespace Almevex.Services.Scenario.Internal
         {
             _processingThread = Thread.CurrentThread;
             AckResponseSynchroniser synchroniser = null;
+            Monitor.Enter(_instances);
             try
             {
                 long instanceId = ScenarioService.GetField<long>(Constants.FIELDNAME_SCENARIO_INSTANCE_ID, evt);
-                Monitor.Enter(_instances);
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceCreated() - Event: " + evt); }
                 if (LOGGER.DebugEnabled()) { LOGGER.Debug("ScenarioDefinition.handle_instanceCreated(" + _scenarioId + ") called with instanceId = " + instanceId); }
                 long messageId = ScenarioService.GetField<long>(Constants.FIELDNAME_MESSAGE_ID, evt);
@@ -1418,7 +1418,7 @@ namespace Almevex.Services.Scenario.Internal
             }
             catch (ParserRuntimeException)
             {
-                LOGGER.Error("ScenarioDefinition.collectInputFieldValues() - Unknown field: " + fieldName);
+                LOGGER.Error("ScenarioDefinition.collectInputFieldValues() - Unknown field: " + Constants.FIELDNAME_INPUT_FIELD_VALUES);
                 throw;
             }
 
@@ -1444,7 +1444,7 @@ namespace Almevex.Services.Scenario.Internal
             }
             catch (ParserRuntimeException)
             {
-                LOGGER.Error("ScenarioDefinition.collectOutputFieldValues() - Unknown field: " + fieldName);
+                LOGGER.Error("ScenarioDefinition.collectOutputFieldValues() - Unknown field: " + Constants.FIELDNAME_OUTPUT_FIELD_VALUES);
                 throw;
             }
 

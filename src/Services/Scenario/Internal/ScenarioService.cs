@@ -1167,7 +1167,11 @@ namespace Almevex.Services.Scenario.Internal
                 }
                 _privateEventServiceChannel.RemoveEventListener(this, Constants.EVENTTYPE_REQUEST_SCENARIOS_DONE);
                 _enclosingInstance._eventService.RemoveChannel(new String[] { _privateEventServiceChannel.Name });
-                _enclosingInstance.DiscoveryStatus = DiscoveryStatus.Complete;
+                lock (_enclosingInstance.scenarioServiceLock)
+                {
+                    if (DiscoveryStatus.Pending != _enclosingInstance._discoveryStatus)
+                        _enclosingInstance.DiscoveryStatus = DiscoveryStatus.Complete;
+                }
             }
         }
     }

@@ -461,7 +461,7 @@ namespace Almevex.Services.Scenario.Internal.Validation
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Type.GetHashCode();
         }
 
         private void setAttribute(XmlNode node, string name, object value)
