@@ -351,6 +351,7 @@ namespace Almevex.Services.Event.Internal
 				{
 					mc = _messagingClient;
 				}
+				((IBaseClient)_messagingClient).RemovePropertyChangeListener("allConsumersConnected", onClientConsumersConnectedChangeAsync);
 				_messagingClient = null;
 			}
 			threadJoinManager.JoinAll();

@@ -81,6 +81,11 @@ namespace Almevex.Services.Event.Internal {
                             }
                         } catch (ThreadInterruptedException e) {
                             LOGGER.Debug("EventServiceChannel$AsyncRequestResponseRunnable Interrupted: ", e);
+                            try {
+                                responseListener.HandleException(e);
+                            } catch (Exception e2) {
+                                LOGGER.ErrorWithDebugStackTrace("EventServiceChannel$AsyncRequestResponseRunnable.Run() - Exception while calling the client handleException() method: ", e2);
+                            }
                         } finally {
                             //be sure to clean up any locks used to get our data
                             if(null != wrapper) {

@@ -57,6 +57,8 @@ namespace Almevex.Services.Event.Internal
                         var timeElapsed = time.CurrentTimeMillis - startTime;
                         if (timeElapsed < timeoutPeriod)
                             adjustedTimeoutPeriod = timeoutPeriod - timeElapsed;
+                        else
+                            adjustedTimeoutPeriod = 0;
                     }
                 }
                 return _response;
