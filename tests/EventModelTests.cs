@@ -83,6 +83,14 @@ namespace AlmevexTests
         }
 
         [Fact]
+        public void ValuesAtTheEdgesOfTheirTypesAreReadOrRefused()
+        {
+            Assert.Equal(1e30, new DecimalFieldValue("1e30d").FloatValue); // beyond a decimal, with a type suffix
+            Assert.Equal(1e-50, new DecimalFieldValue(1e-50).FloatValue); // below a decimal's precision
+            Assert.Throws<ParserRuntimeException>(() => ChannelFieldType.Type.Parse("com.almevex.Channel"));
+        }
+
+        [Fact]
         public void AValueOfTheWrongTypeIsRefused()
         {
             Event e = new Event(Inner);

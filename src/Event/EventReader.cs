@@ -111,6 +111,7 @@ namespace Almevex.Event
                     }
                     catch (IOException)
                     {
+                        finishedHolder = (events.Count == 0);
                         _line = null;
                     }
                 }

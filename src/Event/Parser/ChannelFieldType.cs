@@ -62,7 +62,7 @@ namespace Almevex.Event.Parser
                 curIndex += PREFIX.Length;
                 while (curIndex < valueLen && Char.IsWhiteSpace(str[curIndex]))
                     curIndex++;
-                if (str[curIndex] == '(')
+                if (curIndex < valueLen && str[curIndex] == '(')
                 {
                     for (; curIndex < valueLen; curIndex++)
                     {

@@ -35,6 +35,9 @@ namespace Almevex.Event.Parser
 			try
 			{
 				decimal parsed = decimal.Parse(val, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent,  NumberFormatInfo.InvariantInfo);
+				// a value too small for a decimal parses as zero: keep it as a double
+				if (parsed == 0 && Double.Parse(val, NumberFormatInfo.InvariantInfo) != 0)
+					throw new OverflowException();
 				decimalRep = parsed;
 				 floatRep = decimal.ToDouble(parsed);
 			}
@@ -50,7 +53,7 @@ namespace Almevex.Event.Parser
 			{
 				try
 				{
-					floatRep = Double.Parse(stringRep,NumberFormatInfo.InvariantInfo);
+					floatRep = Double.Parse(val,NumberFormatInfo.InvariantInfo);
 				}
 				catch (FormatException) 
 				{
