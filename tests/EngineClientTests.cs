@@ -191,12 +191,16 @@ namespace AlmevexTests
             Client.DeleteNames(new[] { "B", "d.C" }, true);
             Client.KillName("D");
             Client.KillNames(new[] { "d.E" });
-            Client.DeleteNamesFromFile(new[] { TempFile("# names\nd.T\n") }, false);
+            string names = TempFile("# names\nd.T\n"), killed = TempFile("d.F\n");
+            Client.DeleteNamesFromFile(new[] { names }, false);
             Assert.Equal(new[] { "d.F" }, Monitors());
             Assert.Empty(Client.GetRemoteEngineInfo().EventTypes);
 
-            Client.KillNamesFromFile(new[] { TempFile("d.F\n") });
+            Client.KillNamesFromFile(new[] { killed });
             Assert.Empty(Monitors());
+            // the files are closed once read
+            File.Open(names, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            File.Open(killed, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             Client.InjectMonitorScript("monitor G {} monitor H {}");
             Client.DeleteAll();
             Assert.Empty(Monitors());
@@ -361,12 +365,26 @@ namespace AlmevexTests
                 EngineConnection connection = Client.GetReceiverConnections().Single();
                 Assert.Equal(receiverPort, connection.Port);
                 Assert.Equal(new[] { "out" }, connection.Channels);
+                Assert.EndsWith("channels [, out]", new EngineConnection("localhost", receiverPort, new[] { "", "out" }).ToString());
 
                 Client.SendEvents(new Event("E(1)", "out"), new Event("E(2)", "elsewhere"));
                 Assert.True(Wait.Until(() => listener.Texts.Length == 1));
                 Assert.Equal("E(1)", listener.Texts[0]);
             }
             StandInEngine.Stop(receiverPort);
+        }
+    }
+
+    public class PropertyChangeTests
+    {
+        [Fact]
+        public void AnAllPropertiesListenerHearsAChangeOnce()
+        {
+            int calls = 0;
+            PropertyChangeSupport support = new PropertyChangeSupport(this);
+            support.AddPropertyChangeListener((sender, e) => calls++);
+            support.FireChange("", 1, 2);
+            Assert.Equal(1, calls);
         }
     }
 }

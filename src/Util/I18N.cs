@@ -19,10 +19,11 @@ namespace Almevex.Util
 		public static string ToString(IEnumerable items)
 		{
 			StringBuilder sb = new StringBuilder("[");
+			string separator = "";
 			foreach (object item in items)
 			{
-				if (sb.Length > 1) sb.Append(", ");
-				sb.Append(item);
+				sb.Append(separator).Append(item);
+				separator = ", ";
 			}
 			return sb.Append(']').ToString();
 		}

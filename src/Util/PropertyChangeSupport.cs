@@ -136,7 +136,7 @@ namespace Almevex.Util
             {
                 if (_listeners.ContainsKey(""))
                     listeners += _listeners[""];
-                if (_listeners.ContainsKey(propertyName))
+                if (propertyName != "" && _listeners.ContainsKey(propertyName))
                     listeners += _listeners[propertyName];
             }
 

@@ -342,7 +342,7 @@ namespace Almevex.Util
 			{
 				lock(this)
 				{
-					return ((IDictionary)this._underlying).IsSynchronized;
+					return true;
 				}
 			}
     }
@@ -353,7 +353,7 @@ namespace Almevex.Util
 			{
 				lock(this)
 				{
-					return ((IDictionary)this._underlying).SyncRoot;
+					return this;
 				}
 			}
     }

@@ -98,7 +98,7 @@ namespace Almevex.Util
 				long remaining = timeoutMillis - stopwatch.ElapsedMilliseconds;
 				if (remaining > 0L)
 				{
-					allJoined = allJoined && doJoin(next, (int)remaining);
+					allJoined = doJoin(next, (int)remaining) && allJoined;
 					joined++;
 				}
 				else
