@@ -1026,7 +1026,7 @@ namespace Almevex.Engine.Client.Internal {
 					FileInfo file = new FileInfo(s);
 					if(File.Exists(file.FullName)) {
 						try {
-							StreamReader bufferedReader = 
+							using StreamReader bufferedReader = 
 								Almevex.Util.I18N.CreateStreamReader(file, utf8);
 							if(_verbose) Console.Out.WriteLine("Deleting names from file '" + s +"'...");
 							DeleteNamesFromBufferedReader(bufferedReader, force);
@@ -1196,7 +1196,7 @@ namespace Almevex.Engine.Client.Internal {
 					System.IO.FileInfo file = new System.IO.FileInfo(s);
 					if(System.IO.File.Exists(file.FullName)) {
 						try {
-							System.IO.StreamReader bufferedReader = 
+							using System.IO.StreamReader bufferedReader = 
 								Almevex.Util.I18N.CreateStreamReader(file, utf8);
 							if(_verbose) System.Console.Out.WriteLine("Killing names from file '" + s +"'...");
 							KillNamesFromBufferedReader(bufferedReader);
@@ -1861,9 +1861,13 @@ namespace Almevex.Engine.Client.Internal {
 			LOGGER.Debug("EngineClient.AttachAsConsumerOfEngine(): connecting to this engine...");
 			EngineManagement eMgr = this.GetEngineManagement();
 			
-			LOGGER.Debug("EngineClient.AttachAsConsumerOfEngine(): attaching from source engine...");
-			eMgr.AttachAsEventConsumerTo(sourceHost, sourcePort, channels, disconnectSlow, mode);
-			LOGGER.Debug("EngineClient.attachOrDetachAsEventConsumer(): done attaching to source engine.");
+			try {
+				LOGGER.Debug("EngineClient.AttachAsConsumerOfEngine(): attaching from source engine...");
+				eMgr.AttachAsEventConsumerTo(sourceHost, sourcePort, channels, disconnectSlow, mode);
+				LOGGER.Debug("EngineClient.attachOrDetachAsEventConsumer(): done attaching to source engine.");
+			} finally {
+				ReleaseEngineManagement(eMgr);
+			}
 		}
 		
 		/**
